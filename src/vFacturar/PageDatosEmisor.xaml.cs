@@ -1,0 +1,59 @@
+using Model.Entities;
+using Ninject;
+using System;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Navigation;
+using Model.Extensions;
+
+namespace ViewDesktop.vFacturar
+{
+    /// <summary>
+    /// Interaction logic for PageDatosEmisor.xaml
+    /// </summary>
+    public partial class PageDatosEmisor : Page
+    {
+        IKernel kernel;
+        viewModel.FacturaElectronicaViewModel facturaVM;
+        public PageDatosEmisor(IKernel kernel)
+        {
+            InitializeComponent();
+            this.kernel = kernel;
+            this.Loaded += PageDatosEmisor_Loaded;
+        }
+
+        /// <summary>
+        /// Must be called before the page loads, or the Loaded handler finds a null view model.
+        /// </summary>
+        public void init(viewModel.FacturaElectronicaViewModel facturaVM) {
+            this.facturaVM = facturaVM;
+        }
+
+        void PageDatosEmisor_Loaded(object sender, RoutedEventArgs e)
+        {
+            DataContext = facturaVM.FacturaElectronica;
+        }
+
+        private void btnContinuar_Click(object sender, RoutedEventArgs e)
+        {
+            FacturaElectronica facturaElectronica = facturaVM.FacturaElectronica;
+            String mensaje = "";
+            // The issuer is checked before the receiver, and both add their errors to the same
+            // message. A null Receptor still throws, because the ?. is on the invoice and not on
+            // Receptor.
+            if (facturaElectronica != null &&
+                facturaElectronica.Emisor?.IsValid(ref mensaje) == true &&
+                facturaElectronica?.Receptor.IsValid(ref mensaje) == true)
+            {
+                PageDetallesServicio page = kernel.Get<PageDetallesServicio>();
+                page.init(facturaVM);
+                NavigationService.Navigate(page);
+            }
+            else
+            {
+                // mensaje holds whatever the failing validators wrote into it.
+                MessageBox.Show(String.Format("Resuelva los siguientes errores para continuar: {0}", mensaje), "Galteto Facturación", MessageBoxButton.OK, MessageBoxImage.Warning);
+            }
+        }        
+    }
+}

@@ -1,0 +1,24 @@
+using Ninject;
+using System.Windows;
+using System.Windows.Controls;
+using ViewDesktop.Controller;
+using Model.Entities;
+
+namespace ViewDesktop.vUser
+{
+    /// <summary>
+    /// Lógica de interacción para viewFormProfile.xaml
+    /// </summary>
+    public partial class viewFormProfile : Window
+    {
+
+        public viewFormProfile(IKernel kernel, User currentUser)
+        {
+            InitializeComponent();
+            UCFormUser uCModalRegister = new UCFormUser(kernel.Get<ControllerUser>(), kernel);
+            uCModalRegister.IsProfile = true;
+            mainGrid.Children.Add(uCModalRegister);
+            uCModalRegister.DataContext = currentUser;
+        }
+    }
+}
