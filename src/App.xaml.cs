@@ -17,7 +17,7 @@ namespace ViewDesktop
     /// </summary>
     public partial class App : System.Windows.Application
     {
-        private IKernel container;
+        private StandardKernel container;
         /// <summary>
         /// Relative path, so the temp folder is resolved against the process working directory, not
         /// the executable's folder.

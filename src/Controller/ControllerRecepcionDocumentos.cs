@@ -136,6 +136,11 @@ namespace ViewDesktop.Controller
             return registro;
         }
 
+        public List<RegistroHistorial> send(List<MensajeReceptor> mensajes)
+        {
+            return mensajes.Select(m => send(m).Result).Where(r => r != null).ToList();
+        }
+
         public string getLogErrores() {
             return services.LogErrores;
         }

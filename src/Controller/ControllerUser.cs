@@ -17,7 +17,7 @@ namespace ViewDesktop.Controller
 
         public IEnumerable<User> getUserExceptSystem()
         {
-            return this.repository.Users.Where(u=> !u.UserType.Equals(UserType.Admin));
+            return this.repository.Users.Where(u=> !u.UserType.Equals(UserType.SYSTEM));
         }
 
         public bool login(string name,string password)

@@ -64,7 +64,7 @@ namespace ViewDesktop.vFacturar
                 xmlWebViewerFactura.Navigate(_path);
             }
 
-            if (controller.buildPdf(Factura, ref _path2, registro.IsRechazado, false, false))
+            if (controller.buildPdf(Factura, ref _path2, false, registro.IsRechazado, false))
             {
                 pdfWebViewerFactura.Navigate(_path2);
             }

@@ -7,7 +7,6 @@ using System.Collections.Generic;
 using System.Windows;
 using System.Windows.Controls;
 using ViewDesktop.Controller;
-using ViewDesktop.VConfiguracion;
 using Microsoft.Win32;
 using Model.Concrete;
 

@@ -1,4 +1,3 @@
-using DocumentosElectronicos.Util;
 using Microsoft.Win32;
 using Model.Entities;
 using Ninject;
@@ -60,7 +59,7 @@ namespace ViewDesktop.vRecepcionDocumentos
         {
             // A null result means the reply was not recorded; anything else opens that history
             // entry modally over this window.
-            RegistroHistorial registro = controller.send(MensajeReceptor);
+            RegistroHistorial registro = controller.send(MensajeReceptor).Result;
             if (registro == null)
             {
                 MessageBox.Show("Error al recibir el documento", "Galteto", MessageBoxButton.OK, MessageBoxImage.Error);

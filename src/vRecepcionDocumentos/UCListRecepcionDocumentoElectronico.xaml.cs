@@ -8,10 +8,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using ViewDesktop.vHistorial;
-using ViewDesktop.vFacturaElectronica;
 using ViewDesktop.Controller;
-using Model.Entities.FacturaElectronica;
-using Model.Entities.Report;
 
 namespace ViewDesktop.vRecepcionDocumentos
 {

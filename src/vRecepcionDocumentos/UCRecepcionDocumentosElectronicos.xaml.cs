@@ -1,4 +1,3 @@
-using DocumentosElectronicos.Util;
 using Microsoft.Win32;
 using Model.Entities;
 using Ninject;

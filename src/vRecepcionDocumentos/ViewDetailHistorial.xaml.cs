@@ -4,7 +4,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Threading.Tasks;
 using Model.Entities;
-using Model.Entities.FacturaElectronica;
 using Ninject;
 using ViewDesktop.Controller;
 using Microsoft.Win32;

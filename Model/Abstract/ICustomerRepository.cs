@@ -1,0 +1,9 @@
+using Model.Entities;
+
+namespace Model.Abstract
+{
+    public interface ICustomerRepository
+    {
+        Customer getCustomerBy(string customerRef);
+    }
+}

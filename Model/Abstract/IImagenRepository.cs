@@ -1,0 +1,11 @@
+using Model.Entities;
+
+namespace Model.Abstract
+{
+    public interface IImagenRepository
+    {
+        Imagen getSystemImage();
+        void save(Imagen imagen);
+        void update(Imagen imagen);
+    }
+}

@@ -1,0 +1,11 @@
+using System.Collections.Generic;
+using Model.Entities;
+
+namespace Model.Abstract
+{
+    public interface ILogRepository
+    {
+        IEnumerable<Log> Logs { get; }
+        void save(Log log);
+    }
+}
