@@ -4,6 +4,8 @@ using Model.Mocks;
 using Ninject;
 using Xunit;
 
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
 namespace Tests
 {
     /// <summary>
