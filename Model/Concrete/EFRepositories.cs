@@ -1,56 +1,133 @@
 using System;
 using System.Collections.Generic;
+using System.Data.Entity;
+using System.Linq;
 using Model.Abstract;
 using Model.Entities;
 
 namespace Model.Concrete
 {
-    public class EFEmpresaCRRepository : IEmpresaCRRepository
+    /// <summary>
+    /// Base of the repositories over EFDbContext: each repository keeps its own context, so the
+    /// entities it hands out stay tracked by it; an entity read elsewhere is attached before saving.
+    /// </summary>
+    public abstract class EFRepository
     {
-        public IEnumerable<Empresa> Empresas { get { throw new NotImplementedException(); } }
-        public void save(Empresa empresa) { throw new NotImplementedException(); }
-        public void update(Empresa empresa) { throw new NotImplementedException(); }
-        public void remove(Empresa empresa) { throw new NotImplementedException(); }
-        public void refresh(Empresa empresa) { throw new NotImplementedException(); }
+        protected EFDbContext context = new EFDbContext();
+
+        protected void add<T>(T entity) where T : class
+        {
+            this.context.Set<T>().Add(entity);
+            this.context.SaveChanges();
+        }
+
+        protected void modify<T>(T entity) where T : class
+        {
+            var entry = this.context.Entry(entity);
+            if (entry.State == EntityState.Detached)
+            {
+                entry.State = EntityState.Modified;
+            }
+            this.context.SaveChanges();
+        }
+
+        protected bool delete<T>(T entity) where T : class
+        {
+            var entry = this.context.Entry(entity);
+            if (entry.State == EntityState.Detached)
+            {
+                this.context.Set<T>().Attach(entity);
+            }
+            this.context.Set<T>().Remove(entity);
+            return this.context.SaveChanges() > 0;
+        }
     }
 
-    public class EFImagenRepository : IImagenRepository
+    public class EFEmpresaCRRepository : EFRepository, IEmpresaCRRepository
     {
-        public Imagen getSystemImage() { throw new NotImplementedException(); }
-        public void save(Imagen imagen) { throw new NotImplementedException(); }
-        public void update(Imagen imagen) { throw new NotImplementedException(); }
+        public IEnumerable<Empresa> Empresas { get { return this.context.Empresas; } }
+        public void save(Empresa empresa) { add(empresa); }
+        public void update(Empresa empresa) { modify(empresa); }
+        public void remove(Empresa empresa) { delete(empresa); }
+
+        public void refresh(Empresa empresa)
+        {
+            if (empresa != null)
+            {
+                this.context.Entry(empresa).Reload();
+            }
+        }
     }
 
-    public class EFConfiguracionRepository : IConfiguracionRepository
+    public class EFImagenRepository : EFRepository, IImagenRepository
     {
-        public Configuracion getConfiguracion() { throw new NotImplementedException(); }
-        public void save(Configuracion configuracion) { throw new NotImplementedException(); }
-        public void update(Configuracion configuracion) { throw new NotImplementedException(); }
+        public Imagen getSystemImage() { return this.context.Imagenes.FirstOrDefault(); }
+        public void save(Imagen imagen) { add(imagen); }
+        public void update(Imagen imagen) { modify(imagen); }
     }
 
-    public class EFUserRepository : IUserRepository
+    public class EFConfiguracionRepository : EFRepository, IConfiguracionRepository
     {
-        public IEnumerable<User> Users { get { throw new NotImplementedException(); } }
-        public void save(User user) { throw new NotImplementedException(); }
-        public void update(User user) { throw new NotImplementedException(); }
-        public void remove(User user) { throw new NotImplementedException(); }
+        public Configuracion getConfiguracion() { return this.context.Configuraciones.FirstOrDefault(); }
+        public void save(Configuracion configuracion) { add(configuracion); }
+        public void update(Configuracion configuracion) { modify(configuracion); }
     }
 
-    public class EFLogRepository : ILogRepository
+    public class EFUserRepository : EFRepository, IUserRepository
     {
-        public IEnumerable<Log> Logs { get { throw new NotImplementedException(); } }
-        public void save(Log log) { throw new NotImplementedException(); }
+        public IEnumerable<User> Users { get { return this.context.Users; } }
+        public void save(User user) { add(user); }
+        public void update(User user) { modify(user); }
+        public void remove(User user) { delete(user); }
     }
 
-    public class EFRegistroHistorialRepository : IRegistroHistorialRepository
+    public class EFLogRepository : EFRepository, ILogRepository
     {
-        public bool exist(string txnId) { throw new NotImplementedException(); }
-        public bool exist(string clave, string emisor) { throw new NotImplementedException(); }
-        public void update(RegistroHistorial registro) { throw new NotImplementedException(); }
-        public bool remove(RegistroHistorial registro) { throw new NotImplementedException(); }
-        public IEnumerable<RegistroHistorial> getAll() { throw new NotImplementedException(); }
-        public IEnumerable<RegistroHistorial> getBy(DateTime from, DateTime to) { throw new NotImplementedException(); }
-        public IEnumerable<RegistroHistorial> getBy(string text) { throw new NotImplementedException(); }
-        public IEnumerable<RegistroHistorial> getByTipo(string tipoDocumento) { throw new NotImplementedException(); }
+        public IEnumerable<Log> Logs { get { return this.context.Logs; } }
+        public void save(Log log) { add(log); }
+    }
+
+    public class EFRegistroHistorialRepository : EFRepository, IRegistroHistorialRepository
+    {
+        public bool exist(string txnId)
+        {
+            return this.context.RegistrosHistorial.Any(r => r.TxnID == txnId);
+        }
+
+        /// <summary>
+        /// emisor is the issuer's identification or its name, as each caller has it.
+        /// </summary>
+        public bool exist(string clave, string emisor)
+        {
+            return this.context.RegistrosHistorial.Any(r => r.Clave == clave && (r.CedulaEmisor == emisor || r.NombreEmpresaEmisor == emisor));
+        }
+
+        public void save(RegistroHistorial registro) { add(registro); }
+        public void update(RegistroHistorial registro) { modify(registro); }
+        public bool remove(RegistroHistorial registro) { return delete(registro); }
+
+        public IEnumerable<RegistroHistorial> getAll()
+        {
+            return this.context.RegistrosHistorial.ToList();
+        }
+
+        public IEnumerable<RegistroHistorial> getBy(DateTime from, DateTime to)
+        {
+            return this.context.RegistrosHistorial.Where(r => r.FechaCreacion >= from && r.FechaCreacion <= to).ToList();
+        }
+
+        /// <summary>
+        /// Records whose Clave, consecutive, names or customer reference contain the text.
+        /// </summary>
+        public IEnumerable<RegistroHistorial> getBy(string text)
+        {
+            return this.context.RegistrosHistorial.Where(r => r.Clave.Contains(text) || r.NumeroConsecutivo.Contains(text)
+                || r.NombreEmpresaEmisor.Contains(text) || r.NombreEmpresaReceptor.Contains(text) || r.CustomerRef.Contains(text)).ToList();
+        }
+
+        public IEnumerable<RegistroHistorial> getByTipo(string tipoDocumento)
+        {
+            return this.context.RegistrosHistorial.Where(r => r.TipoDocumento == tipoDocumento).ToList();
+        }
     }
 }
