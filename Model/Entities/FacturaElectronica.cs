@@ -5,15 +5,15 @@ namespace Model.Entities
 {
     /// <summary>
     /// The authority's electronic invoice (also the content of a debit note), members in the
-    /// element order of the 4.2 schema. Memo, PlazoCredito's text and Otros are not carried in the
-    /// XML.
+    /// element order of the 4.2 schema. Memo and Otros are not carried in the XML; DocumentoXml
+    /// writes it in the schema's namespace and formats.
     /// </summary>
     [XmlRoot("FacturaElectronica")]
     public class FacturaElectronica
     {
         public string Clave { get; set; }
         public string NumeroConsecutivo { get; set; }
-        public DateTime FechaEmision { get; set; }
+        public DateTime FechaEmision { get; set; } = DateTime.Now;
         public FacturaElectronicaEmisor Emisor { get; set; }
         public FacturaElectronicaReceptor Receptor { get; set; }
         public string CondicionVenta { get; set; }
@@ -37,6 +37,7 @@ namespace Model.Entities
         public FacturaElectronicaEmisorUbicacion Ubicacion { get; set; }
         public FacturaElectronicaEmisorTelefono Telefono { get; set; }
         public string CorreoElectronico { get; set; }
+        public bool ShouldSerializeTelefono() { return this.Telefono != null && this.Telefono.NumTelefono > 0; }
     }
 
     public class FacturaElectronicaEmisorIdentificacion
@@ -52,6 +53,7 @@ namespace Model.Entities
         public byte Distrito { get; set; }
         public byte Barrio { get; set; }
         public string OtrasSenas { get; set; }
+        public bool ShouldSerializeBarrio() { return this.Barrio > 0; }
     }
 
     public class FacturaElectronicaEmisorTelefono
@@ -66,8 +68,10 @@ namespace Model.Entities
         public FacturaElectronicaReceptorIdentificacion Identificacion { get; set; }
         public FacturaElectronicaReceptorUbicacion Ubicacion { get; set; }
         public string CorreoElectronico { get; set; }
+        // Goes into the XML inside Ubicacion (DocumentoXml).
         [XmlIgnore]
         public string OtrasSenas { get; set; }
+        public bool ShouldSerializeUbicacion() { return this.Ubicacion != null && this.Ubicacion.Provincia > 0 && this.Ubicacion.Canton > 0 && this.Ubicacion.Distrito > 0; }
     }
 
     public class FacturaElectronicaReceptorIdentificacion

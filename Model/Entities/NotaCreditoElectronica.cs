@@ -5,14 +5,14 @@ namespace Model.Entities
 {
     /// <summary>
     /// The authority's electronic credit note, members in the element order of the 4.2 schema.
-    /// Memo is not carried in the XML.
+    /// Memo is not carried in the XML; DocumentoXml writes it in the schema's namespace and formats.
     /// </summary>
     [XmlRoot("NotaCreditoElectronica")]
     public class NotaCreditoElectronica
     {
         public string Clave { get; set; }
         public string NumeroConsecutivo { get; set; }
-        public DateTime FechaEmision { get; set; }
+        public DateTime FechaEmision { get; set; } = DateTime.Now;
         public NotaCreditoElectronicaEmisor Emisor { get; set; }
         public NotaCreditoElectronicaReceptor Receptor { get; set; }
         public string CondicionVenta { get; set; }
@@ -35,6 +35,7 @@ namespace Model.Entities
         public NotaCreditoElectronicaEmisorUbicacion Ubicacion { get; set; }
         public NotaCreditoElectronicaEmisorTelefono Telefono { get; set; }
         public string CorreoElectronico { get; set; }
+        public bool ShouldSerializeTelefono() { return this.Telefono != null && this.Telefono.NumTelefono > 0; }
     }
 
     public class NotaCreditoElectronicaEmisorIdentificacion
@@ -50,6 +51,7 @@ namespace Model.Entities
         public byte Distrito { get; set; }
         public byte Barrio { get; set; }
         public string OtrasSenas { get; set; }
+        public bool ShouldSerializeBarrio() { return this.Barrio > 0; }
     }
 
     public class NotaCreditoElectronicaEmisorTelefono
@@ -64,8 +66,10 @@ namespace Model.Entities
         public NotaCreditoElectronicaReceptorIdentificacion Identificacion { get; set; }
         public NotaCreditoElectronicaReceptorUbicacion Ubicacion { get; set; }
         public string CorreoElectronico { get; set; }
+        // Goes into the XML inside Ubicacion (DocumentoXml).
         [XmlIgnore]
         public string OtrasSenas { get; set; }
+        public bool ShouldSerializeUbicacion() { return this.Ubicacion != null && this.Ubicacion.Provincia > 0 && this.Ubicacion.Canton > 0 && this.Ubicacion.Distrito > 0; }
     }
 
     public class NotaCreditoElectronicaReceptorIdentificacion
