@@ -151,11 +151,11 @@ namespace ViewDesktop.Controller
             try
             {
 
-                // If no company exists, null reaches the report. The path argument is not used.
+                // If no company exists, null reaches the report.
                 var empresa = empresaRepository.Empresas.FirstOrDefault();
                 var imagenSistema = imagenRepository.getSystemImage();
                 var reporter = new XlsReportHistorial();
-                reporter.create(currentFacturas.ToList(), empresa, imagenSistema);
+                reporter.create(currentFacturas.ToList(), empresa, imagenSistema, path);
                 flag = true;
             }
             catch (Exception e)
