@@ -126,6 +126,7 @@ namespace Tests
             File.WriteAllBytes(nuevo, new byte[] { 1, 2, 3 });
             controller.changeImage(nuevo);
             Assert.Equal(new byte[] { 1, 2, 3 }, new EFImagenRepository().getSystemImage().Source);
+            controller.changeImage(Path.Combine(bundled, "logo.png"));
         }
 
         [Fact]
@@ -141,7 +142,7 @@ namespace Tests
 
             var historial = new ControllerHistorial(new EFRegistroHistorialRepository(), null, null, null, null, null);
             var recepciones = new ControllerHistorialRecepcionDocumentos(new EFRegistroHistorialRepository(), null, null, null, null);
-            Func<System.Collections.Generic.IEnumerable<RegistroHistorial>, string[]> claves = l => l.Select(r => r.Clave).Where(c => c.StartsWith("H-")).OrderBy(c => c).ToArray();
+            Func<System.Collections.Generic.IEnumerable<RegistroHistorial>, string[]> claves = l => l.Select(r => r.Clave).Where(c => (c ?? "").StartsWith("H-")).OrderBy(c => c).ToArray();
 
             Assert.Equal(new[] { "H-FACTURA-1" }, claves(historial.getToday()));
             Assert.Equal(new[] { "H-NOTA-1" }, claves(historial.getPreviousMonth()));

@@ -5,6 +5,9 @@
 set -euo pipefail
 cd "$(dirname "$0")/.."
 export MONO_IOMAP=all
+# One run at a time on this machine: each run makes the test database anew.
+exec 9>/tmp/facturacion-tests.lock
+flock 9
 
 dotnet build ViewDesktop.slnx
 
@@ -31,5 +34,12 @@ SQL
 mysql -uroot facturacion_test < db/schema.sql
 
 rm -rf /tmp/facturacion-tests && mkdir -p /tmp/facturacion-tests/mail
+
+# The authority's stand-in, with the test company's API user (tests/App.config points at it).
+mono stubs/Hacienda/bin/Debug/net48/Hacienda.exe 18080 "cpj-3-101-123456@stag.comprobanteselectronicos.go.cr" "clave-pruebas" \
+    > /tmp/facturacion-tests/hacienda.log 2>&1 &
+hacienda_pid=$!
+for _ in $(seq 50); do grep -q "listening" /tmp/facturacion-tests/hacienda.log && break; sleep 0.2; done
+grep -q "listening" /tmp/facturacion-tests/hacienda.log || { cat /tmp/facturacion-tests/hacienda.log; exit 1; }
 
 dotnet test tests/Tests.csproj --no-build "$@"

@@ -1,3 +1,4 @@
+using System;
 using System.IO;
 
 namespace Model.Entities
@@ -9,12 +10,18 @@ namespace Model.Entities
         }
 
         /// <summary>
-        /// Reads the image file; a missing file leaves Source null.
+        /// Reads the image file; a file that cannot be read leaves Source null.
         /// </summary>
         public Imagen(string path)
         {
-            if (File.Exists(path))
+            try
+            {
                 Source = File.ReadAllBytes(path);
+            }
+            catch (IOException e)
+            {
+                Console.WriteLine(e.Message);
+            }
         }
 
         public int ImagenId { get; set; }

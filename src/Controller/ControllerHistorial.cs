@@ -442,9 +442,7 @@ namespace ViewDesktop.Controller
                 var empresa = empresaRepository.Empresas.FirstOrDefault();
                 var imagenSistema = imagenRepository.getSystemImage();
                 var reporter = new XlsReportHistorial();
-                // The path argument is not used here, and the output location depends on
-                // XlsReportHistorial.
-                reporter.create(currentFacturas.ToList(), empresa, imagenSistema);
+                reporter.create(currentFacturas.ToList(), empresa, imagenSistema, path);
                 flag = true;
             }
             catch (Exception e)
@@ -480,10 +478,9 @@ namespace ViewDesktop.Controller
             var addressTo = MailsAndCC.FirstMail(customer.CorreoElectronico);
             var cc = MailsAndCC.SecondsMail(customer.CorreoElectronico);
 
-            // Both XML names are derived from the record's Clave. saveXml adds the ".xml"
-            // extension on disk, while the attachment uses the name without it.
-            var uniqueName = String.Format("{0}\\{1}", path, registro.Clave);
-            var altName = String.Format("{0}\\{1}{2}", path, "Respuesta", registro.Clave);
+            // Both XML names are derived from the record's Clave.
+            var uniqueName = String.Format("{0}\\{1}.xml", path, registro.Clave);
+            var altName = String.Format("{0}\\{1}{2}.xml", path, "Respuesta", registro.Clave);
             var pdfFile = String.Format("{0}\\{1}.{2}", path, registro.Clave, "pdf");
 
             mail.NameMail = configuracion.NameEmail;
