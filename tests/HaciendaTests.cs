@@ -33,21 +33,13 @@ namespace Tests
             return kernel;
         }
 
-        // The stored company set to the test company (other tests change it), with the given API
-        // password and identification.
+        // The stored company set to the test company, with the given API password and identification.
         private static void empresa(string apiClave = "clave-pruebas", string numero = "3101123456")
         {
-            Datos.EmpresaGuardada();
-            var repository = new EFEmpresaCRRepository();
-            Empresa empresa = repository.Empresas.First(), datos = Datos.Empresa();
-            foreach (var p in typeof(Empresa).GetProperties().Where(p => p.Name != "EmpresaId" && !p.Name.StartsWith("Consecutivo")))
-                p.SetValue(empresa, p.GetValue(datos));
+            Empresa empresa = Datos.EmpresaGuardada();
             empresa.ApiClave = apiClave;
             empresa.Numero = numero;
-            repository.update(empresa);
-            var configuracion = new ControllerConfiguracion(new EFConfiguracionRepository());
-            configuracion.Configuracion.TemplateDebito = "Nota Debito";
-            configuracion.update();
+            new EFEmpresaCRRepository().update(empresa);
         }
 
         private static RegistroHistorial guardado(string clave)

@@ -16,29 +16,16 @@ namespace Tests
     {
         private static readonly DateTime desde = new DateTime(2024, 1, 1), hasta = new DateTime(2024, 1, 31);
 
-        // The debit template and the issuer that the controllers read from the database.
-        private static void configurar()
-        {
-            var configuracion = new ControllerConfiguracion(new EFConfiguracionRepository());
-            configuracion.Configuracion.TemplateDebito = "Nota Debito";
-            configuracion.update();
-            var empresa = new ControllerConfiguracionEmpresa(new EFEmpresaCRRepository());
-            Empresa e = empresa.getEmpresa();
-            e.Tipo = "02";
-            e.Numero = "3101000001";
-            empresa.update(e);
-        }
-
         private static ControllerFacturarCR facturar()
         {
-            configurar();
+            Datos.EmpresaGuardada();
             return new ControllerFacturarCR(new QBInvoiceRepository(), new EFEmpresaCRRepository(), new QBCustomerRepository(), new EFConfiguracionRepository(),
                 new EFImagenRepository(), new FacturaElectronicaServices(), new EFRegistroHistorialRepository(), new MensajeReceptorServices());
         }
 
         private static ControllerFacturarNotaCreditoCR facturarNotaCredito()
         {
-            configurar();
+            Datos.EmpresaGuardada();
             return new ControllerFacturarNotaCreditoCR(new QBCreditMemoRepository(), new EFEmpresaCRRepository(), new QBCustomerRepository(), new EFConfiguracionRepository(),
                 new EFImagenRepository(), new EFRegistroHistorialRepository(), new NotaCreditoElectronicaServices());
         }

@@ -75,7 +75,6 @@ namespace ViewDesktop.Controller
                 mensajeReceptor.CedulaEmisor = oXml.SelectSingleNode("//ns:Emisor//ns:Numero", oXmlNsMgr)?.InnerText ?? "";
                 mensajeReceptor.TipoIdentificacionEmisor = oXml.SelectSingleNode("//ns:Emisor//ns:Tipo", oXmlNsMgr)?.InnerText ?? "";
                 mensajeReceptor.CedulaReceptor = oXml.SelectSingleNode("//ns:Receptor//ns:Numero", oXmlNsMgr)?.InnerText ?? "";
-                mensajeReceptor.TipoIdentificacionEmisor = oXml.SelectSingleNode("//ns:Receptor//ns:Tipo", oXmlNsMgr)?.InnerText ?? "";
                 mensajeReceptor.NombreReceptor = oXml.SelectSingleNode("//ns:Receptor/ns:Nombre", oXmlNsMgr)?.InnerText ?? "";
                 mensajeReceptor.CorreoElectronicoReceptor = oXml.SelectSingleNode("//ns:Receptor//ns:CorreoElectronico", oXmlNsMgr)?.InnerText ?? "";
                 mensajeReceptor.Mensaje = 1;
