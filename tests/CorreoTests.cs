@@ -107,6 +107,9 @@ namespace Tests
         public void AutomaticMailGoesToTheCustomersFirstAddressWithTheOthersInCopy()
         {
             RegistroHistorial registro = documento("Distribuidora Central");
+            var configuracion = new ControllerConfiguracion(new EFConfiguracionRepository());
+            configuracion.Configuracion.CarpetaFactura = Datos.Carpeta();
+            configuracion.update();
             string[] antes = mensajes();
             historial().sendAutomaticMail(registro);
             string mensaje = mensajeNuevo(antes);

@@ -77,13 +77,14 @@ namespace Tests
             var controller = new ControllerConfiguracion(new EFConfiguracionRepository());
             Assert.False(controller.Configuracion.Produccion);
             controller.Configuracion.Produccion = true;
-            controller.Configuracion.CarpetaFactura = "/tmp/facturas";
+            string carpeta = Datos.Carpeta();
+            controller.Configuracion.CarpetaFactura = carpeta;
             controller.update();
 
             var again = new ControllerConfiguracion(new EFConfiguracionRepository());
             Assert.Equal(controller.Configuracion.ConfiguracionId, again.Configuracion.ConfiguracionId);
             Assert.True(again.Configuracion.Produccion);
-            Assert.Equal("/tmp/facturas", again.Configuracion.CarpetaFactura);
+            Assert.Equal(carpeta, again.Configuracion.CarpetaFactura);
             again.Configuracion.Produccion = false;
             again.update();
         }

@@ -30,13 +30,7 @@ namespace Model.Services
                 XDocument xml = this.BuildXml(factura, invoice, true, isNotaDebito);
                 string json = recepcion.crearJson(factura.Clave, xml, factura.Emisor.Identificacion.Tipo, factura.Emisor.Identificacion.Numero,
                     factura.Receptor?.Identificacion?.Tipo, factura.Receptor?.Identificacion?.Numero);
-                this.LogErrores = null;
-                if (!recepcion.enviar(json))
-                {
-                    this.LogErrores = recepcion.Error;
-                    return Task.FromResult<RegistroHistorial>(null);
-                }
-                registro = new RegistroHistorial
+                registro = recepcion.registrar(new RegistroHistorial
                 {
                     TipoDocumento = RegistroHistorial.TIPO_DOC_FACTURA,
                     TxnID = invoice.TxnID,
@@ -47,17 +41,14 @@ namespace Model.Services
                     NombreEmpresaReceptor = factura.Receptor?.Nombre,
                     CustomerRef = invoice.CustomerRef,
                     Total = factura.ResumenFactura.TotalComprobante,
-                    FacturaXml = RecepcionHacienda.texto(xml),
-                    JsonEnvio = json,
                     OtrasSenas = factura.Receptor?.OtrasSenas,
                     Memo = factura.Memo,
                     MedioPago = factura.MedioPago,
                     Terminos = factura.Otros?.Terminos,
                     PlazoCredito = factura.PlazoCredito,
-                    ArchivosAdjuntos = archivosAdjuntos,
-                    FechaCreacion = DateTime.Now
-                };
-                new EFRegistroHistorialRepository().save(registro);
+                    ArchivosAdjuntos = archivosAdjuntos
+                }, xml, json);
+                this.LogErrores = recepcion.Error;
             }
             catch (Exception ex)
             {
@@ -71,18 +62,9 @@ namespace Model.Services
         // Consulta el estado del registro en Hacienda y lo escribe en él; false si la consulta falla.
         public Task<bool> Consultar(RegistroHistorial registro)
         {
-            bool consultado = false;
-            try
-            {
-                var recepcion = new RecepcionHacienda();
-                consultado = recepcion.consultar(registro);
-                this.LogErrores = recepcion.Error;
-            }
-            catch (Exception ex)
-            {
-                Console.WriteLine("Error: " + ex);
-                this.LogErrores = ex.Message;
-            }
+            string error;
+            bool consultado = RecepcionHacienda.consultarEstado(registro, out error);
+            this.LogErrores = error;
             return Task.FromResult(consultado);
         }
 

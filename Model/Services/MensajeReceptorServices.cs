@@ -20,13 +20,7 @@ namespace Model.Services
                 XDocument xml = DocumentoXml.crearMensajeReceptor(mensajeReceptor, recepcion.Empresa);
                 string json = recepcion.crearJson(mensajeReceptor.Clave, xml, mensajeReceptor.TipoIdentificacionEmisor, mensajeReceptor.CedulaEmisor,
                     recepcion.Empresa.Tipo, recepcion.Empresa.Numero, mensajeReceptor.NumeroConsecutivoReceptor);
-                this.LogErrores = null;
-                if (!recepcion.enviar(json))
-                {
-                    this.LogErrores = recepcion.Error;
-                    return Task.FromResult<RegistroHistorial>(null);
-                }
-                registro = new RegistroHistorial
+                registro = recepcion.registrar(new RegistroHistorial
                 {
                     TipoDocumento = RegistroHistorial.TIPO_RECEPCION,
                     Clave = mensajeReceptor.Clave,
@@ -34,16 +28,9 @@ namespace Model.Services
                     CedulaEmisor = mensajeReceptor.CedulaEmisor,
                     NombreEmpresaEmisor = mensajeReceptor.NombreEmisor,
                     NombreEmpresaReceptor = mensajeReceptor.NombreReceptor,
-                    Total = mensajeReceptor.Total,
-                    FacturaXml = RecepcionHacienda.texto(xml),
-                    JsonEnvio = json,
-                    FechaCreacion = DateTime.Now
-                };
-                if (!recepcion.consultar(registro))
-                {
-                    this.LogErrores = recepcion.Error;
-                }
-                new EFRegistroHistorialRepository().save(registro);
+                    Total = mensajeReceptor.Total
+                }, xml, json, true);
+                this.LogErrores = recepcion.Error;
             }
             catch (Exception ex)
             {

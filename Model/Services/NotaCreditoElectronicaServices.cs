@@ -26,13 +26,7 @@ namespace Model.Services
                 XDocument xml = this.BuildXml(notaCredito, creditMemo, true);
                 string json = recepcion.crearJson(notaCredito.Clave, xml, notaCredito.Emisor.Identificacion.Tipo, notaCredito.Emisor.Identificacion.Numero,
                     notaCredito.Receptor?.Identificacion?.Tipo, notaCredito.Receptor?.Identificacion?.Numero);
-                this.LogErrores = null;
-                if (!recepcion.enviar(json))
-                {
-                    this.LogErrores = recepcion.Error;
-                    return Task.FromResult<RegistroHistorial>(null);
-                }
-                registro = new RegistroHistorial
+                registro = recepcion.registrar(new RegistroHistorial
                 {
                     TipoDocumento = RegistroHistorial.TIPO_DOC_NOTACREDITO,
                     TxnID = creditMemo.TxnID,
@@ -43,16 +37,13 @@ namespace Model.Services
                     NombreEmpresaReceptor = notaCredito.Receptor?.Nombre,
                     CustomerRef = creditMemo.CustomerRef,
                     Total = notaCredito.ResumenFactura.TotalComprobante,
-                    FacturaXml = RecepcionHacienda.texto(xml),
-                    JsonEnvio = json,
                     OtrasSenas = notaCredito.Receptor?.OtrasSenas,
                     Memo = notaCredito.Memo,
                     MedioPago = notaCredito.MedioPago,
                     Terminos = creditMemo.Terminos,
-                    PlazoCredito = notaCredito.PlazoCredito,
-                    FechaCreacion = DateTime.Now
-                };
-                new EFRegistroHistorialRepository().save(registro);
+                    PlazoCredito = notaCredito.PlazoCredito
+                }, xml, json);
+                this.LogErrores = recepcion.Error;
             }
             catch (Exception ex)
             {
@@ -66,18 +57,9 @@ namespace Model.Services
         // Consulta el estado del registro en Hacienda y lo escribe en él; false si la consulta falla.
         public Task<bool> Consultar(RegistroHistorial registro)
         {
-            bool consultado = false;
-            try
-            {
-                var recepcion = new RecepcionHacienda();
-                consultado = recepcion.consultar(registro);
-                this.LogErrores = recepcion.Error;
-            }
-            catch (Exception ex)
-            {
-                Console.WriteLine("Error: " + ex);
-                this.LogErrores = ex.Message;
-            }
+            string error;
+            bool consultado = RecepcionHacienda.consultarEstado(registro, out error);
+            this.LogErrores = error;
             return Task.FromResult(consultado);
         }
 

@@ -66,6 +66,37 @@ namespace Model.Services
             }
         }
 
+        // Envía el comprobante firmado y, cuando Hacienda lo recibe, guarda en el historial el registro
+        // con el XML y el JSON enviados (y su estado, si se pide); null si no lo recibe (Error dice por qué).
+        public RegistroHistorial registrar(RegistroHistorial registro, XDocument xml, string json, bool consultarEstado = false)
+        {
+            if (!this.enviar(json)) return null;
+            registro.FacturaXml = texto(xml);
+            registro.JsonEnvio = json;
+            registro.FechaCreacion = DateTime.Now;
+            if (consultarEstado) this.consultar(registro);
+            new EFRegistroHistorialRepository().save(registro);
+            return registro;
+        }
+
+        // El estado del registro escrito en él; false si la consulta falla, con el motivo en error.
+        public static bool consultarEstado(RegistroHistorial registro, out string error)
+        {
+            try
+            {
+                var recepcion = new RecepcionHacienda();
+                bool consultado = recepcion.consultar(registro);
+                error = recepcion.Error;
+                return consultado;
+            }
+            catch (Exception ex)
+            {
+                Console.WriteLine("Error: " + ex);
+                error = ex.Message;
+                return false;
+            }
+        }
+
         // GET del estado de la clave del registro y lo escribe en él; false si la consulta falla.
         public bool consultar(RegistroHistorial registro)
         {
