@@ -111,6 +111,7 @@ namespace ViewDesktop
                 {
                     string fileName = opd.FileName;
                     controller.changeImage(fileName);
+                    logo.GetBindingExpression(Image.SourceProperty).UpdateTarget();
                 }
             } catch(Exception ex) {
                 MessageBox.Show("La imagen que intenta agregar no es valida" + ex, "Galteto Facturación", MessageBoxButton.OK, MessageBoxImage.Warning);

@@ -74,6 +74,9 @@ namespace ViewDesktop
                 case "3":
                     configuracion.CarpetaNotaDeDebito = path; break;
             }
+            // The configuration tells no binding of the change, so the grid is bound again to show it.
+            mainGrid.DataContext = null;
+            mainGrid.DataContext = configuracion;
         }
 
         private string getSelectedPath()

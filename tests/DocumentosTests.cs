@@ -64,6 +64,20 @@ namespace Tests
         }
 
         [Fact]
+        public void NotaCreditoNumeraDesdeLaEmpresaGuardada()
+        {
+            // UCListaNotasCredito keeps one controller while invoices are numbered by another.
+            Datos.EmpresaGuardada();
+            var notas = notasCredito();
+            notas.createNotaCredito(Datos.NotaCredito());
+            long factura = long.Parse(facturas().createFactura(Datos.Factura()).NumeroConsecutivo.Substring(10));
+            notas.createNotaCredito(Datos.NotaCredito());
+
+            Assert.Equal(factura, new EFEmpresaCRRepository().Empresas.First().ConsecutivoFactura);
+            Assert.Equal(factura + 1, long.Parse(facturas().createFactura(Datos.Factura()).NumeroConsecutivo.Substring(10)));
+        }
+
+        [Fact]
         public void FacturaYNotaDebitoFirmadas()
         {
             Datos.EmpresaGuardada();

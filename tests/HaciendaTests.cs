@@ -97,6 +97,8 @@ namespace Tests
             NotaCreditoElectronica nota = notas.createNotaCredito(creditMemo);
             nota.InformacionReferencia = new NotaCreditoElectronicaInformacionReferencia { TipoDoc = "01", Numero = factura.Clave, FechaEmision = DateTime.Now, Codigo = "01", Razon = "Anula" };
             aceptado(notas.facturar(nota, creditMemo).Result, RegistroHistorial.TIPO_DOC_NOTACREDITO, "NotaCreditoElectronica");
+            Assert.Null(notas.facturar(nota, creditMemo).Result);
+            Assert.Contains("ya fue recibido", notas.getLogErrores());
 
             // An issuer other than the taxpayer of the API user: received, then rejected with the reason.
             empresa(numero: "3101999999");
@@ -147,6 +149,11 @@ namespace Tests
             empresa();
             var controller = kernel().Get<ControllerRecepcionDocumentos>();
             string error;
+            string texto = Path.Combine(Datos.Carpeta(), "notas.txt");
+            File.WriteAllText(texto, "no es un documento electrónico");
+            Assert.False(controller.isValid(controller.extractDocument(texto), out error));
+            Assert.Equal("Error al leer documento.", error);
+
             MensajeReceptor ajeno = controller.extractDocument(documentoProveedor(900, "3101555555"));
             Assert.False(controller.isValid(ajeno, out error));
             Assert.Contains("cédula", error);

@@ -72,6 +72,30 @@ namespace Tests
         }
 
         [Fact]
+        public void ProfileSavesTheCurrentUsersNewEmailAndPassword()
+        {
+            var controller = new ControllerUser(new EFUserRepository());
+            User user = controller.addUser();
+            user.Name = "perfil" + user.UserId;
+            user.Password = user.GetPasswordInMD5("antes");
+            controller.update(user);
+            Assert.True(new ControllerUser(new EFUserRepository()).login(user.Name, "antes"));
+
+            // The profile window edits the session's user through a new controller.
+            var perfil = new ControllerUser(new EFUserRepository());
+            User actual = Session.getCurrentUser();
+            actual.PersonalInformation.Email = user.Name + "@example.com";
+            Assert.True(perfil.isValidEmail(actual) && perfil.isValidUsername(actual));
+            actual.Password = actual.GetPasswordInMD5("despues");
+            perfil.update(actual);
+            Session.destroy();
+
+            Assert.True(new ControllerUser(new EFUserRepository()).login(user.Name, "despues"));
+            Assert.Equal(user.Name + "@example.com", Session.getCurrentUser().PersonalInformation.Email);
+            Session.destroy();
+        }
+
+        [Fact]
         public void ConfigurationIsCreatedOnceAndUpdated()
         {
             var controller = new ControllerConfiguracion(new EFConfiguracionRepository());

@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.Data.Entity;
+using System.Data.Entity.Core.Objects;
+using System.Data.Entity.Infrastructure;
 using System.Linq;
 using Model.Abstract;
 using Model.Entities;
@@ -9,7 +11,8 @@ namespace Model.Concrete
 {
     /// <summary>
     /// Base of the repositories over EFDbContext: each repository keeps its own context, so the
-    /// entities it hands out stay tracked by it; an entity read elsewhere is attached before saving.
+    /// entities it hands out stay tracked by it; an entity read elsewhere is attached before saving,
+    /// or copied onto the one it tracks with the same key.
     /// </summary>
     public abstract class EFRepository
     {
@@ -26,7 +29,18 @@ namespace Model.Concrete
             var entry = this.context.Entry(entity);
             if (entry.State == EntityState.Detached)
             {
-                entry.State = EntityState.Modified;
+                // A copy of a row this context already tracks gives its values to the tracked entity.
+                var objectContext = ((IObjectContextAdapter)this.context).ObjectContext;
+                var set = objectContext.CreateObjectSet<T>().EntitySet;
+                ObjectStateEntry tracked;
+                if (objectContext.ObjectStateManager.TryGetObjectStateEntry(objectContext.CreateEntityKey(set.EntityContainer.Name + "." + set.Name, entity), out tracked))
+                {
+                    this.context.Entry(tracked.Entity).CurrentValues.SetValues(entity);
+                }
+                else
+                {
+                    entry.State = EntityState.Modified;
+                }
             }
             this.context.SaveChanges();
         }

@@ -15,8 +15,7 @@ using ViewDesktop.viewModel;
 namespace ViewDesktop.Controller
 {
     /// <summary>
-    /// This mirrors ControllerFacturarCR for credit memos, but has no template filter and no
-    /// company refresh.
+    /// This mirrors ControllerFacturarCR for credit memos, but has no template filter.
     /// </summary>
     public class ControllerFacturarNotaCreditoCR
     {
@@ -88,8 +87,10 @@ namespace ViewDesktop.Controller
 
         public Empresa getEmpresaEmisor()
         {
-            // Unlike the invoice controller, this reads the first company without refreshing it.
             Empresa empresaAux = empresaRepository.Empresas.FirstOrDefault();
+            // Refreshes the company, as the invoice controller does, so that numbering starts from
+            // the stored sequences.
+            empresaRepository.refresh(empresaAux);
             return empresaAux;
         }
 
@@ -154,15 +155,12 @@ namespace ViewDesktop.Controller
             return retorno;
         }
 
-        /// <summary>
-        /// registro is passed to Consultar without a null check, unlike the invoice path.
-        /// </summary>
         public async Task<RegistroHistorial> facturar(NotaCreditoElectronica notaCredito, CreditMemo creditMemo)
         {
             var response = await notaCreditoServices.Facturar(notaCredito, creditMemo);
             var registro = response;
 
-            if(await notaCreditoServices.Consultar(registro))
+            if(registro != null && await notaCreditoServices.Consultar(registro))
             {
                 update(registro);
             }

@@ -90,6 +90,8 @@ namespace ViewDesktop.Controller
             catch (Exception e)
             {
                 Console.WriteLine(string.Format("Ex: {0}", e));
+                // A file that is not a readable electronic document gives no message.
+                mensajeReceptor = null;
             }
             return mensajeReceptor;
         }
@@ -101,7 +103,7 @@ namespace ViewDesktop.Controller
             if(mensajeReceptor == null)
             {
                 error = "Error al leer documento.";
-                IsValid = false;
+                return false;
             }
             if (!mensajeReceptor.CedulaReceptor.Equals(empresa.Numero)) {
                 error = "El documento no puede ser aceptado por que la cédula es diferenta a la definida en el sistema.";
@@ -146,6 +148,8 @@ namespace ViewDesktop.Controller
 
         public Empresa getEmpresaEmisor() {
             Empresa empresa = empresaRepository.Empresas.FirstOrDefault();
+            // The stored sequences are read before numbering.
+            empresaRepository.refresh(empresa);
             return empresa;
         }
 

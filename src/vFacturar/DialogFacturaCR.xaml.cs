@@ -64,7 +64,7 @@ namespace ViewDesktop.vFacturar
                 xmlWebViewerFactura.Navigate(_path);
             }
 
-            if (controller.buildPdf(Factura, ref _path2, false, registro.IsRechazado, false))
+            if (controller.buildPdf(Factura, ref _path2, false, registro.IsRechazado, Invoice.Template == controller.getConfiguracion().TemplateDebito))
             {
                 pdfWebViewerFactura.Navigate(_path2);
             }

@@ -33,8 +33,8 @@ namespace ViewDesktop.vFacturar
 
         /// <summary>
         /// NotaCredito and CreditMemo must be set before the window loads. Result blocks the UI
-        /// thread until the controller finishes. No success flag is kept, and a failure shows the
-        /// controller's error log.
+        /// thread until the controller finishes. FacturadoConExito is set only when a history
+        /// record comes back, and a failure shows the controller's error log.
         /// </summary>
         private void DialogFacturaCR_Loaded(object sender, RoutedEventArgs e)
         {
@@ -44,6 +44,7 @@ namespace ViewDesktop.vFacturar
             if (registroHistorial != null)
             {
                 displayResult(registroHistorial);
+                FacturadoConExito = true;
             }
             else
             {
@@ -75,6 +76,7 @@ namespace ViewDesktop.vFacturar
             this.txtEstatus.Text = $"Estado de la factura: {registro.EstadoFactura}. Estatus: {registro.EstatusFactura}";
         }
 
+        public bool FacturadoConExito { get; set; }
         public Model.Entities.NotaCreditoElectronica NotaCredito { get; set; }
         public Model.Entities.CreditMemo CreditMemo { get; set; }
 

@@ -44,7 +44,8 @@ namespace ViewDesktop.vFacturar
 
         /// <summary>
         /// Unlike the invoice page, this path never checks for the signing key and never validates
-        /// the view model before issuing. It also does not close the wizard after issuing.
+        /// the view model before issuing. A successful issue closes the wizard with DialogResult
+        /// true.
         /// </summary>
         private void btnFacturar_Click(object sender, RoutedEventArgs e)
         {
@@ -61,6 +62,12 @@ namespace ViewDesktop.vFacturar
                 dialog.CreditMemo = notaCreditoVM.CreditMemo;
                 dialog.Owner = Window.GetWindow(this);
                 dialog.ShowDialog();
+
+                if (dialog.FacturadoConExito)
+                {
+                    Window window = Window.GetWindow(this);
+                    window.DialogResult = true;
+                }
             }
         }
 

@@ -26,13 +26,14 @@ namespace ViewDesktop.vHistorial
         }
 
         /// <summary>
-        /// Start and End are copied as picked, and End before Start is not rejected here. Setting
+        /// Start is the start of the first picked day and End the last instant of the last one, so
+        /// both days are searched whole; End before Start is not rejected here. Setting
         /// DialogResult closes the dialog.
         /// </summary>
         private void btnSuccess_Click(object sender, RoutedEventArgs e)
         {
-            Start = dpFrom.SelectedDate.Value;
-            End = dpTo.SelectedDate.Value;
+            Start = dpFrom.SelectedDate.Value.Date;
+            End = dpTo.SelectedDate.Value.Date.AddDays(1).AddTicks(-1);
             DialogResult = true;
         }
 

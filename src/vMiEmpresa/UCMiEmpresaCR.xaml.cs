@@ -90,6 +90,7 @@ namespace ViewDesktop.vMiEmpresa
                 string filename = openFileDialog.FileName;
                 // Only the path is stored; it is persisted when Aceptar saves the company.
                 empresa.RutaCertificado = filename;
+                txtCertificado.GetBindingExpression(TextBox.TextProperty).UpdateTarget();
             }
 
         }

@@ -67,8 +67,8 @@ namespace ViewDesktop.vRecepcionDocumentos
             if (openFileDialog.ShowDialog() == true)
             {
                 string fileName = openFileDialog.FileName;
-                // The document is extracted before validation, so a file that cannot be read or
-                // parsed throws here, outside any try block.
+                // The document is extracted before validation; a file that cannot be read or
+                // parsed gives no document, which isValid reports.
                 MensajeReceptor document= controller.extractDocument(fileName);
                 string messageError = "";
                 // isValid reports its reason through messageError, which is shown unchanged when
