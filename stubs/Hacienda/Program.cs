@@ -16,14 +16,13 @@ namespace Hacienda
 {
     public class Program
     {
-        const int ExpiresIn = 300, RefreshExpiresIn = 36000;
+        const int ExpiresIn = 300;
 
         class Token { public string Usuario; public DateTime Vence; }
 
         readonly string usuario, clave;
         readonly object candado = new object();
         readonly Dictionary<string, Token> accessTokens = new Dictionary<string, Token>();
-        readonly Dictionary<string, Token> refreshTokens = new Dictionary<string, Token>();
         readonly Dictionary<string, Comprobante> comprobantes = new Dictionary<string, Comprobante>();
 
         public Program(string usuario, string clave) { this.usuario = usuario; this.clave = clave; }
@@ -63,7 +62,6 @@ namespace Hacienda
                 string body;
                 using (var reader = new StreamReader(req.InputStream, Encoding.UTF8)) body = reader.ReadToEnd();
                 if (req.HttpMethod == "POST" && path.EndsWith("/token")) token(body, res);
-                else if (req.HttpMethod == "POST" && path.EndsWith("/logout")) logout(body, res);
                 else if (req.HttpMethod == "POST" && path.EndsWith("/recepcion")) recepcion(req, body, res);
                 else if (req.HttpMethod == "GET" && Regex.IsMatch(path, "/recepcion/[^/]+$")) estado(req, path.Substring(path.LastIndexOf('/') + 1), res);
                 else error(res, 404, "Recurso no encontrado: " + req.HttpMethod + " " + path);
@@ -83,7 +81,7 @@ namespace Hacienda
         {
             var form = parseForm(body);
             string grant = valor(form, "grant_type"), client = valor(form, "client_id");
-            if (grant != "password" && grant != "refresh_token")
+            if (grant != "password")
             {
                 json(res, 400, new JObject { ["error"] = "unsupported_grant_type", ["error_description"] = "Unsupported grant_type" });
                 return;
@@ -93,46 +91,18 @@ namespace Hacienda
                 json(res, 401, new JObject { ["error"] = "invalid_client", ["error_description"] = "Invalid client credentials" });
                 return;
             }
-            string usuarioToken;
-            lock (candado)
+            if (valor(form, "username") != usuario || valor(form, "password") != clave)
             {
-                if (grant == "password")
-                {
-                    if (valor(form, "username") != usuario || valor(form, "password") != clave)
-                    {
-                        json(res, 401, new JObject { ["error"] = "invalid_grant", ["error_description"] = "Invalid user credentials" });
-                        return;
-                    }
-                    usuarioToken = usuario;
-                }
-                else
-                {
-                    Token previo;
-                    string refresh = valor(form, "refresh_token") ?? "";
-                    if (!refreshTokens.TryGetValue(refresh, out previo) || previo.Vence < DateTime.UtcNow)
-                    {
-                        json(res, 400, new JObject { ["error"] = "invalid_grant", ["error_description"] = "Invalid refresh token" });
-                        return;
-                    }
-                    refreshTokens.Remove(refresh);
-                    usuarioToken = previo.Usuario;
-                }
-                string access = aleatorio(), nuevoRefresh = aleatorio();
-                accessTokens[access] = new Token { Usuario = usuarioToken, Vence = DateTime.UtcNow.AddSeconds(ExpiresIn) };
-                refreshTokens[nuevoRefresh] = new Token { Usuario = usuarioToken, Vence = DateTime.UtcNow.AddSeconds(RefreshExpiresIn) };
-                json(res, 200, new JObject
-                {
-                    ["access_token"] = access, ["expires_in"] = ExpiresIn, ["refresh_expires_in"] = RefreshExpiresIn,
-                    ["refresh_token"] = nuevoRefresh, ["token_type"] = "bearer", ["not-before-policy"] = 0,
-                    ["session_state"] = Guid.NewGuid().ToString(), ["scope"] = "profile email"
-                });
+                json(res, 401, new JObject { ["error"] = "invalid_grant", ["error_description"] = "Invalid user credentials" });
+                return;
             }
-        }
-
-        void logout(string body, HttpListenerResponse res)
-        {
-            lock (candado) refreshTokens.Remove(valor(parseForm(body), "refresh_token") ?? "");
-            res.StatusCode = 204;
+            string access = aleatorio();
+            lock (candado) accessTokens[access] = new Token { Usuario = usuario, Vence = DateTime.UtcNow.AddSeconds(ExpiresIn) };
+            json(res, 200, new JObject
+            {
+                ["access_token"] = access, ["expires_in"] = ExpiresIn, ["token_type"] = "bearer", ["not-before-policy"] = 0,
+                ["session_state"] = Guid.NewGuid().ToString(), ["scope"] = "profile email"
+            });
         }
 
         // The user name the bearer token was issued to, or null (then 401 was answered).

@@ -1,6 +1,6 @@
 // Stand-in for MySQL's Entity Framework 6 provider (MySql.Data.Entity), which the package registry here does not
-// serve. EF casts each value it reads to the model's exact CLR type, while MySQL answers COUNT, SUM, CASE and
-// literals as BIGINT or DECIMAL: this command hands EF a reader that converts each column to the type expected.
+// serve. EF casts each value it reads to the model's exact CLR type, while MySQL answers CASE and literals as
+// BIGINT: this command hands EF a reader that converts each column to the type expected.
 using System;
 using System.Collections;
 using System.Data;

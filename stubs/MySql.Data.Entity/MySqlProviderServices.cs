@@ -93,10 +93,6 @@ namespace MySql.Data.Entity
             {
                 type = insert.Returning.ResultType;
             }
-            else if (tree is DbUpdateCommandTree update && update.Returning != null)
-            {
-                type = update.Returning.ResultType;
-            }
             if (type == null)
             {
                 return null;

@@ -38,7 +38,7 @@ namespace QBXMLRP2Lib
 
         /// <summary>
         /// Answers every XxxQueryRq of the request with an XxxQueryRs holding the company's XxxRet
-        /// elements that pass the request's filters: TxnDateRangeFilter, TxnID, ListID, FullName.
+        /// elements that pass the request's filters: TxnDateRangeFilter, FullName.
         /// Line items come only with IncludeLineItems true and custom fields (DataExtRet) only with
         /// an OwnerID, as QuickBooks does.
         /// </summary>
@@ -58,13 +58,10 @@ namespace QBXMLRP2Lib
                     rets = rets.Where(r => string.CompareOrdinal((string)r.Element("TxnDate"), desde) >= 0
                         && string.CompareOrdinal((string)r.Element("TxnDate"), hasta) <= 0).ToList();
                 }
-                foreach (var nombre in new[] { "TxnID", "ListID", "FullName" })
-                {
-                    var valores = rq.Elements(nombre).Select(e => e.Value).ToList();
-                    if (valores.Count > 0) rets = rets.Where(r => valores.Contains((string)r.Element(nombre))).ToList();
-                }
+                var nombres = rq.Elements("FullName").Select(e => e.Value).ToList();
+                if (nombres.Count > 0) rets = rets.Where(r => nombres.Contains((string)r.Element("FullName"))).ToList();
                 if ((string)rq.Element("IncludeLineItems") != "true")
-                    rets.SelectMany(r => r.Elements().Where(e => e.Name.LocalName.EndsWith("LineRet") || e.Name.LocalName.EndsWith("LineGroupRet"))).ToList().ForEach(e => e.Remove());
+                    rets.SelectMany(r => r.Elements().Where(e => e.Name.LocalName.EndsWith("LineRet"))).ToList().ForEach(e => e.Remove());
                 if (rq.Element("OwnerID") == null)
                     rets.SelectMany(r => r.Elements("DataExtRet")).ToList().ForEach(e => e.Remove());
                 bool hay = rets.Count > 0;
