@@ -90,7 +90,7 @@ CREATE TABLE `RegistroHistorials` (
   PRIMARY KEY (`RegistroHistorialId`)
 ) DEFAULT CHARSET=utf8mb4;
 
--- The first user, of type SYSTEM (0): the name and password the login window prefills
--- ("Admin", "123"), the password stored as its MD5 in lowercase hex (User.GetPasswordInMD5).
+-- The first user, of type SYSTEM (0): "Admin", password "123", stored as its salted PBKDF2 hash
+-- (User.HashPassword). Change the password after the first login (Perfil).
 INSERT INTO `Users` (`Name`, `Password`, `UserType`, `PersonalInformation_Email`)
-VALUES ('Admin', '202cb962ac59075b964b07152d234b70', 0, 'admin@localhost');
+VALUES ('Admin', 'pbkdf2$100000$LJfIt0WoWK8jhm2GXn2UHg==$inD0YqB/oMCkYHu5YjXCNUvAHp/pzUX4Nh7GQeMKb9w=', 0, 'admin@localhost');

@@ -49,6 +49,7 @@ namespace Tests
             string cuerpo = Encoding.UTF8.GetString(Convert.FromBase64String(Regex.Split(mensaje, @"\r?\n\r?\n", RegexOptions.None)[1]));
             string password = Regex.Match(cuerpo, @"Contraseña: ([0-9a-f-]{36})").Groups[1].Value;
             Assert.True(new ControllerUser(new EFUserRepository()).login(user.Name, password));
+            Assert.NotEqual(user.GetPasswordInMD5(password), Session.getCurrentUser().Password);
             Session.destroy();
         }
 

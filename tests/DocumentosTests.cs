@@ -146,6 +146,10 @@ namespace Tests
             factura.Receptor.Nombre = "";
             Assert.False(factura.Receptor.IsValid(ref mensaje));
             Assert.Contains("nombre del receptor", mensaje);
+
+            factura.MedioPago = null;
+            Assert.False(new FacturaElectronicaViewModel { FacturaElectronica = factura }.isValid(ref mensaje));
+            Assert.Contains("medio de pago", mensaje);
         }
 
         [Fact]

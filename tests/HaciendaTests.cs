@@ -173,6 +173,14 @@ namespace Tests
                 Assert.False(controller.isValid(documento, out error));
                 Assert.Contains("previamente", error);
             }
+
+            // The issuer is known by its identification: a document answered already is not sent
+            // again under another name, and one without a receiver is refused.
+            MensajeReceptor renombrado = controller.extractDocument(documentoProveedor(4, "3101123456"));
+            new EFRegistroHistorialRepository().save(new RegistroHistorial { TipoDocumento = RegistroHistorial.TIPO_RECEPCION, Clave = renombrado.Clave, CedulaEmisor = "3101999999", NombreEmpresaEmisor = "Proveedor Anterior S.A.", FechaCreacion = DateTime.Now });
+            Assert.Null(controller.send(renombrado).Result);
+            renombrado.CedulaReceptor = null;
+            Assert.False(controller.isValid(renombrado, out error));
         }
     }
 }

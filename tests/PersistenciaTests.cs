@@ -49,8 +49,8 @@ namespace Tests
             user.Name = "ana" + user.UserId;
             user.PersonalInformation.Email = user.Name + "@example.com";
             user.UserType = UserType.ADMINISTRADOR;
-            // The profile form stores a new password as its MD5 before updating.
-            user.Password = user.GetPasswordInMD5("secreta");
+            // The profile form stores a new password as its salted hash before updating.
+            user.Password = user.HashPassword("secreta");
             controller.update(user);
 
             var other = new ControllerUser(new EFUserRepository());
@@ -77,6 +77,7 @@ namespace Tests
             var controller = new ControllerUser(new EFUserRepository());
             User user = controller.addUser();
             user.Name = "perfil" + user.UserId;
+            // A password stored before salted hashes, as its MD5.
             user.Password = user.GetPasswordInMD5("antes");
             controller.update(user);
             Assert.True(new ControllerUser(new EFUserRepository()).login(user.Name, "antes"));
@@ -86,7 +87,7 @@ namespace Tests
             User actual = Session.getCurrentUser();
             actual.PersonalInformation.Email = user.Name + "@example.com";
             Assert.True(perfil.isValidEmail(actual) && perfil.isValidUsername(actual));
-            actual.Password = actual.GetPasswordInMD5("despues");
+            actual.Password = actual.HashPassword("despues");
             perfil.update(actual);
             Session.destroy();
 
@@ -150,6 +151,8 @@ namespace Tests
             string nuevo = Path.Combine(Path.GetTempPath(), "logo-" + Guid.NewGuid().ToString("N") + ".png");
             File.WriteAllBytes(nuevo, new byte[] { 1, 2, 3 });
             controller.changeImage(nuevo);
+            Assert.Equal(new byte[] { 1, 2, 3 }, new EFImagenRepository().getSystemImage().Source);
+            Assert.ThrowsAny<IOException>(() => controller.changeImage(nuevo + ".no-existe"));
             Assert.Equal(new byte[] { 1, 2, 3 }, new EFImagenRepository().getSystemImage().Source);
             controller.changeImage(Path.Combine(bundled, "logo.png"));
         }

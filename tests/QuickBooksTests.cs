@@ -77,6 +77,11 @@ namespace Tests
                 new object[] { r.CodigoMoneda, r.TotalGravado, r.TotalExento, r.TotalDescuentos, r.TotalImpuesto, r.TotalComprobante });
             Assert.NotEmpty(f.Clave);
 
+            // A second discount (-5) falls only on the line between the two discounts.
+            invoice.Items.Add(new InvoiceItem { Concepto = "Azúcar", Unidad = "Unidad", Cantidad = 1, PrecioUnitario = 50, Importe = 50, SalesTaxCode = "Tax" });
+            invoice.Items.Add(new InvoiceItem { Concepto = "Descuento", Unidad = "", Importe = -5, SalesTaxCode = "Tax", IsDescuento = true });
+            Assert.Equal(new[] { 20m, 10m, 5m }, controller.createFactura(invoice).DetalleServicio.Select(l => l.MontoDescuento));
+
             Assert.Null(controller.getCustomer("No existe"));
         }
 
@@ -94,6 +99,10 @@ namespace Tests
             Assert.Equal(new object[] { 110m, 8m, 9.36m, 111.36m },
                 new object[] { n.ResumenFactura.TotalVenta, n.ResumenFactura.TotalDescuentos, n.ResumenFactura.TotalImpuesto, n.ResumenFactura.TotalComprobante });
             Assert.NotEmpty(n.Clave);
+
+            // A second discount (-3) falls only on the line between the two discounts.
+            creditMemo.Items.Add(new InvoiceItem { Concepto = "Descuento", Unidad = "", Importe = -3, SalesTaxCode = "Tax", IsDescuento = true });
+            Assert.Equal(new[] { 8m, 3m }, controller.createNotaCredito(creditMemo).DetalleServicio.Select(l => l.MontoDescuento));
         }
     }
 }

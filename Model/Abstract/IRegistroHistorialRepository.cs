@@ -11,7 +11,7 @@ namespace Model.Abstract
         /// </summary>
         bool exist(string txnId);
         /// <summary>
-        /// Whether the document with this Clave, from this issuer (its identification or its name),
+        /// Whether the document with this Clave, from this issuer (its identification),
         /// was answered already.
         /// </summary>
         bool exist(string clave, string emisor);

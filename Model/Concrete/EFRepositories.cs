@@ -109,11 +109,11 @@ namespace Model.Concrete
         }
 
         /// <summary>
-        /// emisor is the issuer's identification or its name, as each caller has it.
+        /// emisor is the issuer's identification.
         /// </summary>
         public bool exist(string clave, string emisor)
         {
-            return this.context.RegistrosHistorial.Any(r => r.Clave == clave && (r.CedulaEmisor == emisor || r.NombreEmpresaEmisor == emisor));
+            return this.context.RegistrosHistorial.Any(r => r.Clave == clave && r.CedulaEmisor == emisor);
         }
 
         public void save(RegistroHistorial registro) { add(registro); }

@@ -56,8 +56,8 @@ namespace ViewDesktop.Controller
             // The previous bytes are kept so that the in-memory image can be restored if the
             // update fails.
             var oldImage = Imagen.Source;
-            // An unreadable file gives null here, and that null is what the update tries to save.
-            Imagen.Source = getByteDataImage(pathNewImage);
+            // An unreadable file throws here, before anything is changed.
+            Imagen.Source = File.ReadAllBytes(pathNewImage);
             try
             {
                 imagenRepository.update(Imagen);

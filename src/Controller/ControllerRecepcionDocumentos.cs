@@ -105,7 +105,7 @@ namespace ViewDesktop.Controller
                 error = "Error al leer documento.";
                 return false;
             }
-            if (!mensajeReceptor.CedulaReceptor.Equals(empresa.Numero)) {
+            if (!string.Equals(mensajeReceptor.CedulaReceptor, empresa.Numero)) {
                 error = "El documento no puede ser aceptado por que la cédula es diferenta a la definida en el sistema.";
                 IsValid = false;
             }
@@ -154,7 +154,7 @@ namespace ViewDesktop.Controller
         }
 
         private bool isValidForSend(MensajeReceptor receptor) {
-            bool valid = historial.exist(receptor.Clave, receptor.NombreEmisor);
+            bool valid = historial.exist(receptor.Clave, receptor.CedulaEmisor);
             return !valid;
         }
     }

@@ -20,7 +20,7 @@ namespace ViewDesktop.Controller
             TokenHacienda token = new TokenHacienda();
             Empresa empresa = empresaRepository.Empresas.FirstOrDefault();
             Configuracion configuracion = this.configRepository.getConfiguracion();
-            token.consultar(empresa.ApiUsuario, empresa.ApiClave, configuracion.Produccion);
+            token.consultar(empresa?.ApiUsuario, empresa?.ApiClave, configuracion.Produccion);
             return token;
         }
     }

@@ -45,8 +45,7 @@ namespace ViewDesktop.Controller
             bool result = false;
             if (currentUser.Name.Equals(userSearch.Name))
             {
-                string encryp = userSearch.GetPasswordInMD5(userSearch.Password);
-                result = currentUser.Password == encryp;
+                result = currentUser.VerifyPassword(userSearch.Password);
             }
             return result;
         }
@@ -115,11 +114,12 @@ namespace ViewDesktop.Controller
                 mail.AddressTo = user.PersonalInformation.Email;
                 send = mail.send(Body);
                 if (send) {
-                    user.Password = user.GetPasswordInMD5(newPassword);
+                    user.Password = user.HashPassword(newPassword);
                     update(user);
                 }
             } catch (Exception e) {
                 Console.WriteLine(e);
+                send = false;
             }
             return send;
         }

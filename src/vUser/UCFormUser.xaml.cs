@@ -43,6 +43,7 @@ namespace ViewDesktop.vUser
             }
             catch(Exception ex) {
                 Console.WriteLine("ex: " + ex.ToString());
+                MessageBox.Show("No se pudieron guardar los cambios.\n* Error: " + ex.Message, "Galteto Facturación", MessageBoxButton.OK, MessageBoxImage.Error);
             }
         }
 
@@ -52,7 +53,7 @@ namespace ViewDesktop.vUser
             {
                 if (passwordBox.Password.Length > 0)
                 {
-                    user.Password = user.GetPasswordInMD5(passwordBox.Password);
+                    user.Password = user.HashPassword(passwordBox.Password);
                 }
             }
         }

@@ -179,12 +179,12 @@ namespace ViewDesktop.viewModel
                 int indexOfItem = items.IndexOf(item);
                 //Buscar item anterior
                 var descuentoAnterior = items.Take(indexOfItem).Where(i => i.isItemDescuento()).LastOrDefault();
-                int indexOfDescuento = descuentoAnterior == null ? 0 : items.IndexOf(descuentoAnterior);
+                int indexOfDescuento = descuentoAnterior == null ? 0 : items.IndexOf(descuentoAnterior) + 1;
                 //Buscar item sub total
-                var itemSubtotal = items.Where(i => i.isItemDescuento()).Skip(indexOfDescuento).FirstOrDefault();
+                var itemSubtotal = items.Skip(indexOfDescuento).Where(i => i.isItemDescuento()).FirstOrDefault();
                 int indexOfSubtotal = itemSubtotal == null ? 0 : items.IndexOf(itemSubtotal);
                 //Sumar los importes
-                var totalImportePorDescontar = items.Skip(indexOfDescuento).Take(indexOfSubtotal).Sum(i => i.Importe);
+                var totalImportePorDescontar = items.Skip(indexOfDescuento).Take(indexOfSubtotal - indexOfDescuento).Sum(i => i.Importe);
                 //Porcentaje disponible a descontar
                 decimal pctDescuento = Math.Abs(itemSubtotal?.Importe ?? 0);
                 if (totalImportePorDescontar != 0)
@@ -231,11 +231,11 @@ namespace ViewDesktop.viewModel
             resumen.TotalServExentos = 0;
 
             FacturaElectronicaLineaDetalle linea = lineas.FirstOrDefault();
-            System.Console.WriteLine("um: " + linea.UnidadMedida);
+            System.Console.WriteLine("um: " + linea?.UnidadMedida);
 
             // The unit of the first line alone decides whether every line is reported as a service
             // or as goods.
-            if (linea.UnidadMedida.ToLower().Equals("sp"))
+            if (linea != null && linea.UnidadMedida.ToLower().Equals("sp"))
             {
                 // A line counts as taxed when its tax amount is non-zero, so a taxable line with a
                 // zero subtotal lands in the exempt totals.

@@ -211,14 +211,14 @@ namespace ViewDesktop.viewModel
 
                 // Encontrar el último descuento anterior al item actual.
                 var descuentoAnterior = items.Take(currentIndex).Where(i => i.isItemDescuento()).LastOrDefault();
-                var descuentoAnteriorIndex = descuentoAnterior == null ? 0 : items.IndexOf(descuentoAnterior);
+                var descuentoAnteriorIndex = descuentoAnterior == null ? 0 : items.IndexOf(descuentoAnterior) + 1;
 
                 // Encontrar el siguiente descuento.
-                var descuentoSiguiente = items.Where(i => i.isItemDescuento()).Skip(descuentoAnteriorIndex).FirstOrDefault();
+                var descuentoSiguiente = items.Skip(descuentoAnteriorIndex).Where(i => i.isItemDescuento()).FirstOrDefault();
                 var descuentoSiguienteIndex = descuentoSiguiente == null ? 0 : items.IndexOf(descuentoSiguiente);
 
-                // Sumar los importes a partir del descuento anterior.
-                var subtotalDescuento = items.Skip(descuentoAnteriorIndex).Take(descuentoSiguienteIndex).Sum(i => i.Importe);
+                // Sumar los importes entre el descuento anterior y el siguiente.
+                var subtotalDescuento = items.Skip(descuentoAnteriorIndex).Take(descuentoSiguienteIndex - descuentoAnteriorIndex).Sum(i => i.Importe);
 
                 // Obtener el descuento siguiente aplicable con valor absoluto.
                 decimal descuentoSiguienteAbs = Math.Abs(descuentoSiguiente?.Importe ?? 0);
