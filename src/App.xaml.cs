@@ -25,9 +25,8 @@ namespace ViewDesktop
         private const string nameFolderTemp = "temp";
 
         /// <summary>
-        /// When the database is missing, only the message is shown and the temp folder and culture
-        /// steps are skipped, but the container is still built and the login window still opens
-        /// afterwards.
+        /// When the database is missing, only the message is shown and the application shuts down
+        /// without opening the login window.
         /// </summary>
         protected override void OnStartup(StartupEventArgs e)
         {
@@ -37,7 +36,7 @@ namespace ViewDesktop
                 // DirectoryNotFoundException on a missing directory.
                 createFolderSiNoExiste();
                 // Deletes only files at the top level of the temp folder; subfolders and their
-                // contents are left. A locked file throws and aborts startup.
+                // contents are left. A file that cannot be deleted, e.g. one still open, is skipped.
                 dropTemporalFiles();
                 base.OnStartup(e);
                 // The culture is set after base.OnStartup and only on the current thread, so it
@@ -47,6 +46,8 @@ namespace ViewDesktop
             else
             {
                 MessageBox.Show("La base de datos no esta disponible.\nComuniquese con su administrador de sistemas.", "Galteto Facturación", MessageBoxButton.OK, MessageBoxImage.Exclamation);
+                Shutdown();
+                return;
             }
             ConfigureContainer();
             ComposeObjects();
@@ -65,7 +66,12 @@ namespace ViewDesktop
 
             foreach (FileInfo file in directoryInfo.GetFiles())
             {
-                file.Delete();
+                try
+                {
+                    file.Delete();
+                }
+                catch (IOException) { }
+                catch (System.UnauthorizedAccessException) { }
             }
         }
 

@@ -29,11 +29,13 @@ namespace ViewDesktop
 
         /// <summary>
         /// Rebuilds the list from scratch and then selects the first visible item. If the list is
-        /// empty, nothing is selected and mainGrid keeps its previous DataContext.
+        /// empty, nothing is selected and mainGrid is cleared.
         /// </summary>
         private void setListEmpresasClientes()
         {
             spClientes.Children.Clear();
+            current = null;
+            mainGrid.DataContext = null;
             List<Empresa> list = controller.getListEmpresasClientes().ToList();
             foreach (Empresa empresa in list)
             {
@@ -157,14 +159,27 @@ namespace ViewDesktop
 
 
             // The removal is marshalled back onto the UI thread through Dispatcher.Invoke, so it
-            // runs there while the pool task waits.
-            await Task.Run(() => this.Dispatcher.Invoke(() => this.controller.removeAllEmpresasCliente()));
+            // runs there while the pool task waits. A failure is kept and shown below.
+            Exception error = null;
+            try
+            {
+                await Task.Run(() => this.Dispatcher.Invoke(() => this.controller.removeAllEmpresasCliente()));
+            }
+            catch (Exception ex)
+            {
+                error = ex;
+            }
 
             this.Dispatcher.Invoke(() => {
                 this.Cursor = Cursors.Arrow;
                 // Resets the taskbar progress to Normal after the indeterminate state set before
                 // the removal.
                 this.Dispatcher.Invoke(() => { Window mainWindow = Application.Current.MainWindow; System.Windows.Shell.TaskbarItemInfo shell = mainWindow.TaskbarItemInfo = new System.Windows.Shell.TaskbarItemInfo { ProgressState = System.Windows.Shell.TaskbarItemProgressState.Normal }as System.Windows.Shell.TaskbarItemInfo; }); ;
+                if (error != null)
+                {
+                    MessageBox.Show("Error al eliminar los clientes: " + error.Message, "Galteto Facturación", MessageBoxButton.OK, MessageBoxImage.Hand);
+                    return;
+                }
                 setListEmpresasClientes();
                 MessageBox.Show("Datos eliminados correctamente", "Galteto Facturación", MessageBoxButton.OK, MessageBoxImage.Information);
             });

@@ -54,8 +54,8 @@ namespace ViewDesktop
         {
             try
             {
-                // This catch only sees errors from starting the task; exceptions thrown inside
-                // searchCreditMemo do not reach it.
+                // This catch only sees errors from starting the task; searchCreditMemo reports its
+                // own failures.
                 Task taks = new Task(() => searchCreditMemo());
                 taks.Start();
             }
@@ -70,16 +70,27 @@ namespace ViewDesktop
             this.Dispatcher.Invoke(() => { this.Cursor = Cursors.Wait; Application.Current.MainWindow.TaskbarItemInfo = new System.Windows.Shell.TaskbarItemInfo() { ProgressState = System.Windows.Shell.TaskbarItemProgressState.Indeterminate }; });
          // The old results are cleared before the new search fills the grid.
          this.Dispatcher.Invoke(() =>{ IEnumerable source = dgInvoices.ItemsSource = null; return source;});
-            await Task.Run(() => this.Dispatcher.Invoke(() =>
+            // A failed search is kept and shown after the wait state is reset.
+            Exception error = null;
+            try
             {
-                // The query and the ItemsSource assignment both run inside Dispatcher.Invoke, so
-                // they execute on the UI thread, which is where the grid must be set.
-                CurrentListInvoices = controller.searchCreditsMemo(SelectedDateStart, SelectedDateEnd).ToList();
-                dgInvoices.ItemsSource = CurrentListInvoices;
-            }));
+                await Task.Run(() => this.Dispatcher.Invoke(() =>
+                {
+                    // The query and the ItemsSource assignment both run inside Dispatcher.Invoke, so
+                    // they execute on the UI thread, which is where the grid must be set.
+                    CurrentListInvoices = controller.searchCreditsMemo(SelectedDateStart, SelectedDateEnd).ToList();
+                    dgInvoices.ItemsSource = CurrentListInvoices;
+                }));
+            }
+            catch (Exception ex)
+            {
+                error = ex;
+            }
             this.Dispatcher.Invoke(() => {
                 this.Cursor = Cursors.Arrow;
                 this.Dispatcher.Invoke(() => Application.Current.MainWindow.TaskbarItemInfo = new System.Windows.Shell.TaskbarItemInfo() { ProgressState = System.Windows.Shell.TaskbarItemProgressState.Normal });
+                if (error != null)
+                    MessageBox.Show("Error al cargar datos: " + error.Message, "Galteto Facturación", MessageBoxButton.OK, MessageBoxImage.Hand);
             });
         }
 
@@ -93,7 +104,7 @@ namespace ViewDesktop
                 CreditMemo creditMemo = (CreditMemo)grid.SelectedItem;
                 Invoice invoice = AdapterCreditMemoToInvoice.convert(creditMemo);
                 NavigationProcesoFacturaCR newInvoiceVisor = kernel.Get<NavigationProcesoFacturaCR>();
-                newInvoiceVisor.init(null);
+                newInvoiceVisor.init(new viewModel.FacturaElectronicaViewModel { Invoice = invoice, FacturaElectronica = kernel.Get<ControllerFacturarCR>().createFactura(invoice) });
                 newInvoiceVisor.Owner = Application.Current.MainWindow;
                 if (newInvoiceVisor.ShowDialog() == true)
                 {

@@ -179,9 +179,10 @@ namespace ViewDesktop
                 var scheduler = System.Threading.Tasks.TaskScheduler.FromCurrentSynchronizationContext();
                 var window = Window.GetWindow(this);
                 ViewDesktop.Shared.ProgressTask.On(window);
-                // The work runs off the UI thread. The continuation turns the progress indicator
-                // off whether the task faulted or not.
-                System.Threading.Tasks.Task.Run(() => consultarYEnviar())
+                // The grid is read here on the UI thread; the work runs off it. The continuation
+                // turns the progress indicator off whether the task faulted or not.
+                List<RegistroHistorial> registrosHistorial = dgHistorial.ItemsSource as List<RegistroHistorial>;
+                System.Threading.Tasks.Task.Run(() => consultarYEnviar(registrosHistorial))
                 .ContinueWith(prevTask =>
                 {
                     if (!prevTask.IsFaulted)
@@ -209,7 +210,8 @@ namespace ViewDesktop
                 var scheduler = System.Threading.Tasks.TaskScheduler.FromCurrentSynchronizationContext();
                 var window = Window.GetWindow(this);
                 ViewDesktop.Shared.ProgressTask.On(window);
-                System.Threading.Tasks.Task.Run(() => consultar())
+                List<RegistroHistorial> registrosHistorial = dgHistorial.ItemsSource as List<RegistroHistorial>;
+                System.Threading.Tasks.Task.Run(() => consultar(registrosHistorial))
                 .ContinueWith(prevTask =>
                 {
                     if (!prevTask.IsFaulted)
@@ -244,9 +246,8 @@ namespace ViewDesktop
             }
         }
 
-        private void consultar()
+        private void consultar(List<RegistroHistorial> registrosHistorial)
         {
-            List<RegistroHistorial> registrosHistorial = dgHistorial.ItemsSource as List<RegistroHistorial>;
             // Records are processed one at a time. .Result blocks this worker thread until each
             // query completes.
             foreach (RegistroHistorial rh in registrosHistorial)
@@ -255,9 +256,8 @@ namespace ViewDesktop
             }
         }
 
-        private void consultarYEnviar()
+        private void consultarYEnviar(List<RegistroHistorial> registrosHistorial)
         {
-            List<RegistroHistorial> registrosHistorial = dgHistorial.ItemsSource as List<RegistroHistorial>;
             foreach (RegistroHistorial rh in registrosHistorial)
             {
                 // A mail is sent only for records whose query returned true.

@@ -71,6 +71,10 @@ namespace ViewDesktop
             {
                 DataGrid dataGrid = (DataGrid)sender;
                 CreditMemo creditMemo = (CreditMemo)dataGrid.SelectedItem;
+                // A double click that does not land on a row leaves SelectedItem null, and nothing
+                // happens.
+                if (creditMemo == null)
+                    return;
 
                 NavigationProcesoNotaCreditoCR nav = kernel.Get<NavigationProcesoNotaCreditoCR>();
                 NotaCreditoElectronica notaCreditoElectronica = controller.createNotaCredito(creditMemo);

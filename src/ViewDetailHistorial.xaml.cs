@@ -141,7 +141,7 @@ namespace ViewDesktop
                         }
                         else
                         {
-                            MessageBox.Show($"La tarea no ha sido completada con éxito. Error: {prevTask}", "Galteto Facturación", MessageBoxButton.OK, MessageBoxImage.Error);
+                            MessageBox.Show($"La tarea no ha sido completada con éxito. Error: {prevTask.Exception}", "Galteto Facturación", MessageBoxButton.OK, MessageBoxImage.Error);
                         }
                         // Runs on both success and failure, so the progress indicator is always
                         // turned off once the task ends.

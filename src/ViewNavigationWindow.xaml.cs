@@ -28,6 +28,8 @@ namespace ViewDesktop
                 MessageBox.Show("No se pudo iniciar la aplicación de forma correcta:\n"
                     + "* Revise el log de errores",
                     "Galteto Facturación", MessageBoxButton.OK, MessageBoxImage.Stop);
+                Application.Current.ShutdownMode = ShutdownMode.OnMainWindowClose;
+                Application.Current.Shutdown();
             }
         }
     }

@@ -39,11 +39,10 @@ namespace ViewDesktop.vFacturar
             FacturaElectronica facturaElectronica = facturaVM.FacturaElectronica;
             String mensaje = "";
             // The issuer is checked before the receiver, and both add their errors to the same
-            // message. A null Receptor still throws, because the ?. is on the invoice and not on
-            // Receptor.
+            // message. A missing Receptor fails the check with its own message.
             if (facturaElectronica != null &&
                 facturaElectronica.Emisor?.IsValid(ref mensaje) == true &&
-                facturaElectronica?.Receptor.IsValid(ref mensaje) == true)
+                facturaElectronica.Receptor?.IsValid(ref mensaje) == true)
             {
                 PageDetallesServicio page = kernel.Get<PageDetallesServicio>();
                 page.init(facturaVM);
@@ -52,6 +51,8 @@ namespace ViewDesktop.vFacturar
             else
             {
                 // mensaje holds whatever the failing validators wrote into it.
+                if (facturaElectronica?.Receptor == null)
+                    mensaje += "\n- Los datos del receptor son requeridos.";
                 MessageBox.Show(String.Format("Resuelva los siguientes errores para continuar: {0}", mensaje), "Galteto Facturación", MessageBoxButton.OK, MessageBoxImage.Warning);
             }
         }        

@@ -100,6 +100,10 @@ namespace ViewDesktop.vFacturar
                     }
                 }
             }
+            else
+            {
+                System.Windows.MessageBox.Show(msg, "Galteto Facturación", MessageBoxButton.OK, MessageBoxImage.Warning);
+            }
         }
 
         /// <summary>

@@ -146,9 +146,9 @@ namespace ViewDesktop.vFacturar
             }
             catch(Exception ex)
             {
-                // Every failure, including those from the controller or the wizard, shows this
-                // selection message.
-                MessageBox.Show($"Seleccione una fila para realizar esta acción: ", "Galteto Facturación", MessageBoxButton.OK, MessageBoxImage.Warning);
+                // A missing row is handled above, so any failure here, from the controller or the
+                // wizard, is shown as it is.
+                MessageBox.Show($"Error al procesar el documento: {ex.Message}", "Galteto Facturación", MessageBoxButton.OK, MessageBoxImage.Warning);
                 Console.WriteLine($"ex: {ex}");
             }
 

@@ -48,12 +48,11 @@ namespace ViewDesktop.vNotasCargo
         {
             bool result = true;
 
-            // Every field must be positive or non-empty; a null Concepto or Unidad throws instead
-            // of failing the check.
+            // Every field must be positive or non-empty; a null Concepto or Unidad fails the check.
             if (( item.Cantidad <= 0 )
-                || ( item.Concepto.Length <= 0 )
+                || string.IsNullOrEmpty(item.Concepto)
                 || ( item.PrecioUnitario <= 0 )
-                || ( item.Unidad.Length <= 0)
+                || string.IsNullOrEmpty(item.Unidad)
                 || (item.Importe <= 0))
             {
                 result = false;

@@ -19,6 +19,11 @@ namespace ViewDesktop.vRecepcionDocumentos
             // Expects a selected ComboBoxItem whose Tag holds the message number. A Tag that does
             // not parse as an int gives Mensaje 0.
             ComboBoxItem selected = this.cbMensaje.SelectedItem as ComboBoxItem;
+            if (selected == null)
+            {
+                MessageBox.Show("Seleccione un mensaje para continuar.", "Galteto Facturación", MessageBoxButton.OK, MessageBoxImage.Warning);
+                return;
+            }
             String tagD = selected.Tag.ToString();
             int Tag = 0;
             int.TryParse(tagD, out Tag);

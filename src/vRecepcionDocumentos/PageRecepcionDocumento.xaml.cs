@@ -62,8 +62,10 @@ namespace ViewDesktop.vRecepcionDocumentos
             catch (Exception ex)
             {
                 // This is an async void handler, so exceptions are caught here rather than
-                // reaching the dispatcher. They are only written to the console.
+                // reaching the dispatcher. They are written to the console and shown to the user.
                 Console.WriteLine(String.Format("Error: {0}", ex.ToString()));
+                MessageBox.Show(String.Format("Error al enviar el documento: {0}", ex.Message),
+                    "Galteto Facturación", MessageBoxButton.OK, MessageBoxImage.Hand);
             }
 
 

@@ -47,6 +47,11 @@ namespace ViewDesktop.vRecepcionDocumentos
             {
                 string content = openFileDialog.FileName;
                 MensajeReceptor mensaje = controller.extractDocument(content);
+                if (mensaje == null)
+                {
+                    MessageBox.Show("Error al leer documento.", "Galteto Facturación", MessageBoxButton.OK, MessageBoxImage.Warning);
+                    return;
+                }
                 // Must be assigned before formGrid.DataContext, since btnSend_Click sends this
                 // property, not the grid's context.
                 MensajeReceptor = mensaje;

@@ -41,6 +41,11 @@ namespace ViewDesktop.vRecepcionDocumentos
                 // One message is extracted per selected file; the grid then lists each of them.
                 List<string> contents = openFileDialog.FileNames.ToList();
                 List<MensajeReceptor> mensajes = controller.extractDocuments(contents);
+                // A file that cannot be read gives no message; it is reported and left out.
+                if (mensajes.RemoveAll(m => m == null) > 0)
+                {
+                    MessageBox.Show("Uno o más documentos no se pudieron leer y no se incluyen.", "Galteto Facturación", MessageBoxButton.OK, MessageBoxImage.Warning);
+                }
                 dgDocuments.ItemsSource = mensajes;
                 // FileName is the first selected file, so the folder shown is that file's
                 // directory.

@@ -138,7 +138,7 @@ namespace ViewDesktop.vRecepcionDocumentos
 							}
 							else {
 
-								MessageBox.Show(string.Format("La tarea no ha sido completada con éxito. Error: {0}", prevTask), "Galteto Facturación", MessageBoxButton.OK, MessageBoxImage.Error);
+								MessageBox.Show(string.Format("La tarea no ha sido completada con éxito. Error: {0}", prevTask.Exception), "Galteto Facturación", MessageBoxButton.OK, MessageBoxImage.Error);
 							}
 							// Runs on both paths so the progress overlay is always removed once
 							// the task ends.

@@ -9,7 +9,7 @@ namespace ViewDesktop.vResetDatabase
     /// </summary>
     public partial class viewResetDatabase : Window
     {
-        private const string KEY = "1311123";
+        private static readonly string KEY = System.Configuration.ConfigurationManager.AppSettings["ResetDatabaseKey"];
 
         public viewResetDatabase()
         {
@@ -23,7 +23,7 @@ namespace ViewDesktop.vResetDatabase
         /// </summary>
         private void btnAccept_Click(object sender, RoutedEventArgs e)
         {
-            if (KEY.Equals(txtClave.Text))
+            if (!string.IsNullOrEmpty(KEY) && KEY.Equals(txtClave.Text))
             {
                 this.DialogResult = true;
             }else

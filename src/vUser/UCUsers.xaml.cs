@@ -42,6 +42,8 @@ namespace ViewDesktop.vUser
         private void setListUser()
         {
             spUsers.Children.Clear();
+            current = null;
+            mainGrid.DataContext = null;
             List<User> list = controller.getUserExceptSystem().ToList();
             foreach (User user in list)
             {

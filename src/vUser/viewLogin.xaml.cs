@@ -20,8 +20,6 @@ namespace ViewDesktop.vUser
             InitializeComponent();
             this.kernel = kernel;
             controller = kernel.Get<ControllerUser>();
-            txtUserName.Text = "Admin";
-            passwordBox.Password = "123";
         }
 
         private void btnLogin_Click(object sender, RoutedEventArgs e)
