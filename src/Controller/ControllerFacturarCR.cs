@@ -184,12 +184,12 @@ namespace ViewDesktop.Controller
 
             Customer cliente = getCustomer(invoice.CustomerRef);
 
-            FacturaNumerosGenerados n = algoritmoClave.createNumeros(invoice);
-            FacturaElectronica f = FactoryFacturaElectronica.createFrom(invoice, empresaEmisor, cliente);
-            f.Clave = n.Clave;
-            f.NumeroConsecutivo = n.NumeroConsecutivo;
+            FacturaNumerosGenerados numeros = algoritmoClave.createNumeros(invoice);
+            FacturaElectronica factura = FactoryFacturaElectronica.createFrom(invoice, empresaEmisor, cliente);
+            factura.Clave = numeros.Clave;
+            factura.NumeroConsecutivo = numeros.NumeroConsecutivo;
 
-            return f;
+            return factura;
         }
 
         /// <summary>
@@ -221,8 +221,7 @@ namespace ViewDesktop.Controller
         {
             var config = getConfiguracion();
             bool isNotaDebito = (invoice.Template == config.TemplateDebito);
-            var response = await facturaServices.Facturar(factura, invoice, isNotaDebito, archivosAdjuntos);
-            var registro = response;
+            var registro = await facturaServices.Facturar(factura, invoice, isNotaDebito, archivosAdjuntos);
 
             if (registro != null)
             {
@@ -259,15 +258,15 @@ namespace ViewDesktop.Controller
             {
                 Imagen logo = new Imagen("resources\\logo.png");
                 Imagen imagen = imagenRepository.getSystemImage();
-                string _path = getPdfName(factura, path);
-                PdfReport pdfReport = new PdfReport(_path, vistaPrevia, isRechazado);
+                string pdfPath = getPdfName(factura, path);
+                PdfReport pdfReport = new PdfReport(pdfPath, vistaPrevia, isRechazado);
                 pdfReport.IsNotaDebito = isNotaDeDebito;
                 pdfReport.EmpresaEmisor = factura.Emisor;
                 pdfReport.EmpresaReceptor = factura.Receptor;
                 pdfReport.Factura = factura;
                 // The watermark text is used only for previews and is empty otherwise.
                 retorno = pdfReport.create(configuracionRepository.getConfiguracion(), imagen, logo, vistaPrevia ? "Vista Previa" : "");
-                path = _path;
+                path = pdfPath;
             }
             catch (Exception ex)
             {

@@ -56,26 +56,26 @@ namespace ViewDesktop.Controller
             return parseToObservableCollection(creditMemosList);
         }
 
-        private ObservableCollection<CreditMemo> parseToObservableCollection(List<CreditMemo> invoices)
+        private ObservableCollection<CreditMemo> parseToObservableCollection(List<CreditMemo> creditMemos)
         {
             ObservableCollection<CreditMemo> ocCreditMemos = new ObservableCollection<CreditMemo>();
-            invoices.ForEach(i => ocCreditMemos.Add(i));
+            creditMemos.ForEach(i => ocCreditMemos.Add(i));
             return ocCreditMemos;
         }
 
         // no se deben mostrar las facturas que ya fueron facturadas.
         //las facturas se distigen por TxnId que son diferentes a los consecutivos de factura electronica
-        public List<CreditMemo> quitarFacturados(List<CreditMemo> invoices)
+        public List<CreditMemo> quitarFacturados(List<CreditMemo> creditMemos)
         {
-            List<CreditMemo> invoicesAux = new List<CreditMemo>();
-            foreach (var invoice in invoices)
+            List<CreditMemo> creditMemosAux = new List<CreditMemo>();
+            foreach (var creditMemo in creditMemos)
             {
-                if (!historialRepository.exist(invoice.TxnID))
+                if (!historialRepository.exist(creditMemo.TxnID))
                 {
-                    invoicesAux.Add(invoice);
+                    creditMemosAux.Add(creditMemo);
                 }
             }
-            return invoicesAux;
+            return creditMemosAux;
 
         }
 
@@ -109,8 +109,7 @@ namespace ViewDesktop.Controller
                 // return false.
                 path = getXmlName(notaCredito, path);
                 XDocument xml = notaCreditoServices.BuildXml(notaCredito, creditMemo, includeSign);
-                string text = xml.ToString();
-                File.WriteAllText(path, text);
+                File.WriteAllText(path, xml.ToString());
                 retorno = true;
             }
             catch (Exception ex)
@@ -129,12 +128,12 @@ namespace ViewDesktop.Controller
 
             Customer cliente = getCustomer(creditMemo.CustomerRef);
 
-            FacturaNumerosGenerados n = algoritmoClave.createNumeros(creditMemo);
-            NotaCreditoElectronica f = FactoryNotaCreditoElectronica.createFrom(creditMemo, empresaEmisor, cliente);
-            f.Clave = n.Clave;
-            f.NumeroConsecutivo = n.NumeroConsecutivo;
+            FacturaNumerosGenerados numeros = algoritmoClave.createNumeros(creditMemo);
+            NotaCreditoElectronica notaCredito = FactoryNotaCreditoElectronica.createFrom(creditMemo, empresaEmisor, cliente);
+            notaCredito.Clave = numeros.Clave;
+            notaCredito.NumeroConsecutivo = numeros.NumeroConsecutivo;
 
-            return f;
+            return notaCredito;
         }
 
         public bool buildXml(NotaCreditoElectronica notaCredito, string xml, ref string path)
@@ -157,8 +156,7 @@ namespace ViewDesktop.Controller
 
         public async Task<RegistroHistorial> facturar(NotaCreditoElectronica notaCredito, CreditMemo creditMemo)
         {
-            var response = await notaCreditoServices.Facturar(notaCredito, creditMemo);
-            var registro = response;
+            var registro = await notaCreditoServices.Facturar(notaCredito, creditMemo);
 
             if(registro != null && await notaCreditoServices.Consultar(registro))
             {
@@ -190,12 +188,12 @@ namespace ViewDesktop.Controller
             {
                 Imagen logo = new Imagen("resources\\logo.png");
                 Imagen imagen = imagenRepository.getSystemImage();
-                string _path = getPdfName(notaCredito, path);
-                PdfReportNotaCredito pdfReport = new PdfReportNotaCredito(_path, vistaPrevia, isRechazado);
+                string pdfPath = getPdfName(notaCredito, path);
+                PdfReportNotaCredito pdfReport = new PdfReportNotaCredito(pdfPath, vistaPrevia, isRechazado);
                 pdfReport.EmpresaEmisor = notaCredito.Emisor;
                 pdfReport.NotaCredito = notaCredito;
                 retorno = pdfReport.create(configuracionRepository.getConfiguracion(), imagen, logo, vistaPrevia ? "Vista Previa" : "");
-                path = _path;
+                path = pdfPath;
             }
             catch (Exception ex)
             {

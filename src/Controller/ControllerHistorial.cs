@@ -396,10 +396,10 @@ namespace ViewDesktop.Controller
             bool result = true;
             try
             {
-                XmlNotaDeDebitoCredito xmlnota = new XmlNotaDeDebitoCredito();
+                XmlNotaDeDebitoCredito xmlNotaDebito = new XmlNotaDeDebitoCredito();
                 // Debit notes are parsed into a FacturaElectronica and rendered with the invoice
                 // report, marked with IsNotaDebito.
-                FacturaElectronica notaCredito = xmlnota.createFromXml(contentXml);
+                FacturaElectronica notaDebito = xmlNotaDebito.createFromXml(contentXml);
 
                 var imagen = new Imagen("resources\\logo.png");
                 Imagen imagenSistema = imagenRepository.getSystemImage();
@@ -407,16 +407,16 @@ namespace ViewDesktop.Controller
                 PdfReport pdfReport = new PdfReport(filePdf, false, false);
 
                 //agregar al xml...
-                notaCredito.Receptor.OtrasSenas = registro.OtrasSenas;
-                notaCredito.Otros.Terminos = registro.Terminos;
-                notaCredito.MedioPago = registro.MedioPago;
-                notaCredito.Memo = registro.Memo;
-                notaCredito.PlazoCredito = registro.PlazoCredito;
+                notaDebito.Receptor.OtrasSenas = registro.OtrasSenas;
+                notaDebito.Otros.Terminos = registro.Terminos;
+                notaDebito.MedioPago = registro.MedioPago;
+                notaDebito.Memo = registro.Memo;
+                notaDebito.PlazoCredito = registro.PlazoCredito;
 
-                pdfReport.EmpresaEmisor = notaCredito.Emisor;
-                pdfReport.EmpresaReceptor = notaCredito.Receptor;
+                pdfReport.EmpresaEmisor = notaDebito.Emisor;
+                pdfReport.EmpresaReceptor = notaDebito.Receptor;
                 pdfReport.IsNotaDebito = true;
-                pdfReport.Factura = notaCredito;
+                pdfReport.Factura = notaDebito;
 
                 result = pdfReport.create(configuracionRepository.getConfiguracion(), imagenSistema, imagen, "");
 
@@ -434,7 +434,7 @@ namespace ViewDesktop.Controller
          */
         public bool generarReporteHistorial(IEnumerable<RegistroHistorial> currentFacturas, string path)
         {
-            var flag = false;
+            var result = false;
             try
             {
 
@@ -443,14 +443,14 @@ namespace ViewDesktop.Controller
                 var imagenSistema = imagenRepository.getSystemImage();
                 var reporter = new XlsReportHistorial();
                 reporter.create(currentFacturas.ToList(), empresa, imagenSistema, path);
-                flag = true;
+                result = true;
             }
             catch (Exception e)
             {
                 // A failure is only written to the console; the caller sees false.
                 Console.WriteLine("Error: " + e);
             }
-            return flag;
+            return result;
         }
 
         /**
@@ -500,14 +500,14 @@ namespace ViewDesktop.Controller
             mail.CC = cc;
 
             // The send result is discarded; the caller cannot tell whether the mail went out.
-            bool response = mail.send(body);
+            mail.send(body);
         }
 
 
         /**
         * Envía un correo electrónico al receptor del comprobante
         */
-        public bool sendMailRecepcion(RegistroHistorial registro, string addres, string cc, string pathXml, string pathXmlRespuesta, string subject)
+        public bool sendMailRecepcion(RegistroHistorial registro, string address, string cc, string pathXml, string pathXmlRespuesta, string subject)
         {
             var result = false;
             try
@@ -532,7 +532,7 @@ namespace ViewDesktop.Controller
                 mail.addAttachmentFile(pathXml);
                 mail.addAttachmentFile(pathXmlRespuesta);
 
-                mail.AddressTo = addres;
+                mail.AddressTo = address;
                 mail.CC = cc;
 
                 result = mail.send(body);
@@ -548,7 +548,7 @@ namespace ViewDesktop.Controller
         /**
         * Envía un correo electrónico al receptor del comprobante
         */
-        public bool sendMail(RegistroHistorial registro, string addres, string cc, string pathXml, string pathXmlRespuesta, string pathPdf, string subject, string archivosAdjuntos)
+        public bool sendMail(RegistroHistorial registro, string address, string cc, string pathXml, string pathXmlRespuesta, string pathPdf, string subject, string archivosAdjuntos)
         {
             var result = false;
             try
@@ -592,7 +592,7 @@ namespace ViewDesktop.Controller
                 }
 
 
-                mail.AddressTo = addres;
+                mail.AddressTo = address;
                 mail.CC = cc;
 
                 result = mail.send(body);

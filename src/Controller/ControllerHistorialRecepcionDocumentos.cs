@@ -147,7 +147,7 @@ namespace ViewDesktop.Controller
          */
         public bool generarReporteHistorial(IEnumerable<RegistroHistorial> currentFacturas, string path)
         {
-            var flag = false;
+            var result = false;
             try
             {
 
@@ -156,13 +156,13 @@ namespace ViewDesktop.Controller
                 var imagenSistema = imagenRepository.getSystemImage();
                 var reporter = new XlsReportHistorial();
                 reporter.create(currentFacturas.ToList(), empresa, imagenSistema, path);
-                flag = true;
+                result = true;
             }
             catch (Exception e)
             {
                 Console.WriteLine("Error: " + e);
             }
-            return flag;
+            return result;
         }
     }
 }

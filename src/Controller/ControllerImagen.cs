@@ -40,11 +40,11 @@ namespace ViewDesktop.Controller
         private void createImagen()
         {
             //Mandar a repositorio
-            var uri = AppDomain.CurrentDomain.BaseDirectory;
+            var baseDirectory = AppDomain.CurrentDomain.BaseDirectory;
             // If the default file cannot be read, Source is null and an image without data is
             // saved.
             Imagen = new Imagen();
-            Imagen.Source = getByteDataImage(uri + imageDefault);
+            Imagen.Source = getByteDataImage(baseDirectory + imageDefault);
             imagenRepository.save(Imagen);
         }
 
@@ -86,8 +86,7 @@ namespace ViewDesktop.Controller
             }
             catch(Exception e)
             {
-                var errorMessage = e.Message;
-                Console.WriteLine(errorMessage);
+                Console.WriteLine(e.Message);
             }
 
             return result;

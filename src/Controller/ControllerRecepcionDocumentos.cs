@@ -42,7 +42,6 @@ namespace ViewDesktop.Controller
             try
             {
                 XmlDocument oXml = new XmlDocument();
-                string xml = string.Empty;
                 XmlNamespaceManager oXmlNsMgr = new XmlNamespaceManager(oXml.NameTable);
                 oXml.Load(path);
                 XmlNode node = oXml.FirstChild;
@@ -50,7 +49,7 @@ namespace ViewDesktop.Controller
                 {
                     node = oXml.ChildNodes[1];
                 }
-                mensajeReceptor.TipoDocumento = node.Name.ToString();
+                mensajeReceptor.TipoDocumento = node.Name;
 
                     if (node.Attributes != null)
                 {
@@ -97,7 +96,7 @@ namespace ViewDesktop.Controller
         }
 
         public bool isValid(MensajeReceptor mensajeReceptor, out string error) {
-            bool IsValid = true;
+            bool valid = true;
             Empresa empresa = empresaRepository.Empresas.FirstOrDefault();
             error = "";
             if(mensajeReceptor == null)
@@ -107,13 +106,13 @@ namespace ViewDesktop.Controller
             }
             if (!string.Equals(mensajeReceptor.CedulaReceptor, empresa.Numero)) {
                 error = "El documento no puede ser aceptado por que la cédula es diferenta a la definida en el sistema.";
-                IsValid = false;
+                valid = false;
             }
             if (historial.exist(mensajeReceptor.Clave, mensajeReceptor.CedulaEmisor)) {
                 error = "El documento ya fue validado previamente, no se puede volver a enviar.";
-                IsValid = false;
+                valid = false;
             }
-            return IsValid;
+            return valid;
         }
 
         public async Task<RegistroHistorial> send(MensajeReceptor mensajeReceptor)
@@ -154,8 +153,8 @@ namespace ViewDesktop.Controller
         }
 
         private bool isValidForSend(MensajeReceptor receptor) {
-            bool valid = historial.exist(receptor.Clave, receptor.CedulaEmisor);
-            return !valid;
+            bool exists = historial.exist(receptor.Clave, receptor.CedulaEmisor);
+            return !exists;
         }
     }
 }

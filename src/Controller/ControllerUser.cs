@@ -103,7 +103,7 @@ namespace ViewDesktop.Controller
             bool send = false;
             try {
                 string newPassword = Guid.NewGuid().ToString("");
-                var Body = "Estimado Cliente: <br>"+
+                var body = "Estimado Cliente: <br>"+
                     "<br>Por este conducto se le ha hecho llegar su nombre de usuario y contraseña del sistema Facturacion Electronica" +
                    "<br>Usuario: "+user.Name +
                    "<br>Contraseña: "+ newPassword +
@@ -112,7 +112,7 @@ namespace ViewDesktop.Controller
                 NetMail mail = new NetMail();
                 mail.Subject = "Facturacion electronica";
                 mail.AddressTo = user.PersonalInformation.Email;
-                send = mail.send(Body);
+                send = mail.send(body);
                 if (send) {
                     user.Password = user.HashPassword(newPassword);
                     update(user);
