@@ -133,9 +133,9 @@ namespace ViewDesktop
             // Falls back to "es-MX" only when the key is absent; an unknown culture name makes the
             // CultureInfo constructor throw.
             var regionString = System.Configuration.ConfigurationManager.AppSettings["CultureInfo"] ?? "es-MX";
-            var CultureInfo = new CultureInfo(regionString);
-            Thread.CurrentThread.CurrentCulture = CultureInfo;
-            Thread.CurrentThread.CurrentUICulture = CultureInfo;
+            var cultureInfo = new CultureInfo(regionString);
+            Thread.CurrentThread.CurrentCulture = cultureInfo;
+            Thread.CurrentThread.CurrentUICulture = cultureInfo;
         }
     }
 }

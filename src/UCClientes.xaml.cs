@@ -174,7 +174,7 @@ namespace ViewDesktop
                 this.Cursor = Cursors.Arrow;
                 // Resets the taskbar progress to Normal after the indeterminate state set before
                 // the removal.
-                this.Dispatcher.Invoke(() => { Window mainWindow = Application.Current.MainWindow; System.Windows.Shell.TaskbarItemInfo shell = mainWindow.TaskbarItemInfo = new System.Windows.Shell.TaskbarItemInfo { ProgressState = System.Windows.Shell.TaskbarItemProgressState.Normal }as System.Windows.Shell.TaskbarItemInfo; }); ;
+                this.Dispatcher.Invoke(() => Application.Current.MainWindow.TaskbarItemInfo = new System.Windows.Shell.TaskbarItemInfo { ProgressState = System.Windows.Shell.TaskbarItemProgressState.Normal });
                 if (error != null)
                 {
                     MessageBox.Show("Error al eliminar los clientes: " + error.Message, "Galteto Facturación", MessageBoxButton.OK, MessageBoxImage.Hand);

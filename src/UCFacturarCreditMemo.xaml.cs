@@ -1,5 +1,4 @@
 using System;
-using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
@@ -21,7 +20,7 @@ namespace ViewDesktop
     public partial class UCFacturarCreditMemo : UserControl
     {
         ControllerCreditMemo controller;
-        List<CreditMemo> CurrentListInvoices;
+        List<CreditMemo> CurrentListCreditMemos;
         DateTime selectedDateStart;
         public DateTime SelectedDateStart
         {
@@ -56,8 +55,8 @@ namespace ViewDesktop
             {
                 // This catch only sees errors from starting the task; searchCreditMemo reports its
                 // own failures.
-                Task taks = new Task(() => searchCreditMemo());
-                taks.Start();
+                Task task = new Task(() => searchCreditMemo());
+                task.Start();
             }
             catch (Exception ex)
             {
@@ -69,7 +68,7 @@ namespace ViewDesktop
         {
             this.Dispatcher.Invoke(() => { this.Cursor = Cursors.Wait; Application.Current.MainWindow.TaskbarItemInfo = new System.Windows.Shell.TaskbarItemInfo() { ProgressState = System.Windows.Shell.TaskbarItemProgressState.Indeterminate }; });
          // The old results are cleared before the new search fills the grid.
-         this.Dispatcher.Invoke(() =>{ IEnumerable source = dgInvoices.ItemsSource = null; return source;});
+         this.Dispatcher.Invoke(() => dgInvoices.ItemsSource = null);
             // A failed search is kept and shown after the wait state is reset.
             Exception error = null;
             try
@@ -78,8 +77,8 @@ namespace ViewDesktop
                 {
                     // The query and the ItemsSource assignment both run inside Dispatcher.Invoke, so
                     // they execute on the UI thread, which is where the grid must be set.
-                    CurrentListInvoices = controller.searchCreditsMemo(SelectedDateStart, SelectedDateEnd).ToList();
-                    dgInvoices.ItemsSource = CurrentListInvoices;
+                    CurrentListCreditMemos = controller.searchCreditsMemo(SelectedDateStart, SelectedDateEnd).ToList();
+                    dgInvoices.ItemsSource = CurrentListCreditMemos;
                 }));
             }
             catch (Exception ex)
@@ -110,9 +109,9 @@ namespace ViewDesktop
                 {
                     // The match is by RefNumber; if nothing matches, Remove receives null and the
                     // list is left unchanged.
-                    CreditMemo removeCreditMemo = CurrentListInvoices.Where(i => i.RefNumber == invoice.RefNumber).FirstOrDefault();
-                    CurrentListInvoices.Remove(removeCreditMemo);
-                    dgInvoices.ItemsSource = CurrentListInvoices;
+                    CreditMemo removeCreditMemo = CurrentListCreditMemos.Where(i => i.RefNumber == invoice.RefNumber).FirstOrDefault();
+                    CurrentListCreditMemos.Remove(removeCreditMemo);
+                    dgInvoices.ItemsSource = CurrentListCreditMemos;
                     // The same List instance is reassigned and raises no change events, so Refresh
                     // is needed to redraw the rows.
                     dgInvoices.Items.Refresh();

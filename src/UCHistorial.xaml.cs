@@ -89,8 +89,8 @@ namespace ViewDesktop
                     // type yields null here.
                     List<RegistroHistorial> registrosHistorial = dgHistorial.ItemsSource as List<RegistroHistorial>;
 
-                    bool result90 = controller.generarReporteHistorial(registrosHistorial, filename);
-                    if (result90)
+                    bool reporteGenerado = controller.generarReporteHistorial(registrosHistorial, filename);
+                    if (reporteGenerado)
                     {
                         MessageBox.Show("Reporte construido con éxito",
                             "Galteto Facturación", MessageBoxButton.OK, MessageBoxImage.Asterisk);
@@ -252,7 +252,7 @@ namespace ViewDesktop
             // query completes.
             foreach (RegistroHistorial rh in registrosHistorial)
             {
-                bool consultarAsync = controller.consultar(rh).Result;
+                controller.consultar(rh).Wait();
             }
         }
 

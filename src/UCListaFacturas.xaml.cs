@@ -28,14 +28,14 @@ namespace ViewDesktop
         {
             InitializeComponent();
             this.kernel = kernel;
-            Loaded += UCFacturar_Loaded;
+            Loaded += UCListaFacturas_Loaded;
         }
 
         /// <summary>
         /// The controller is resolved and both dates default to today on Loaded. DataContext is set
         /// last so the date pickers bind to the initialised values.
         /// </summary>
-        private void UCFacturar_Loaded(object sender, RoutedEventArgs e)
+        private void UCListaFacturas_Loaded(object sender, RoutedEventArgs e)
         {
             try
             {
@@ -102,9 +102,9 @@ namespace ViewDesktop
 					}
 
 					NavigationProcesoFacturaCR navigationProceso = kernel.Get<NavigationProcesoFacturaCR>();
-					FacturaElectronica facturaElectonica = controller.createFactura(invoice);
-					FacturaElectronicaViewModel somo = createFacturaElectronica(invoice, facturaElectonica);
-					navigationProceso.init(somo);
+					FacturaElectronica facturaElectronica = controller.createFactura(invoice);
+					FacturaElectronicaViewModel viewModel = createFacturaElectronica(invoice, facturaElectronica);
+					navigationProceso.init(viewModel);
 					navigationProceso.Owner = Application.Current.MainWindow;
 
 					Nullable<bool> result = navigationProceso.ShowDialog();

@@ -65,7 +65,7 @@ namespace ViewDesktop
             CurrentListCreditMemos = controller.searchCreditsMemo(SelectedDateStart, SelectedDateEnd).ToList();
         }
 
-        private void dgInvoices_MouseDoubleClick(object sender, MouseButtonEventArgs e)
+        private void dgCreditMemos_MouseDoubleClick(object sender, MouseButtonEventArgs e)
         {
             try
             {
@@ -78,8 +78,8 @@ namespace ViewDesktop
 
                 NavigationProcesoNotaCreditoCR nav = kernel.Get<NavigationProcesoNotaCreditoCR>();
                 NotaCreditoElectronica notaCreditoElectronica = controller.createNotaCredito(creditMemo);
-                NotaCreditoElectronicaViewModel somo = createNotaCredito(creditMemo, notaCreditoElectronica);
-                nav.init(somo);
+                NotaCreditoElectronicaViewModel viewModel = createNotaCredito(creditMemo, notaCreditoElectronica);
+                nav.init(viewModel);
                 nav.Owner = Application.Current.MainWindow;
 
                 Nullable<bool> result = nav.ShowDialog();
@@ -87,9 +87,9 @@ namespace ViewDesktop
                 {
                     // After a successful issue, the memo is removed from the local list by
                     // RefNumber so it cannot be picked again. The list is not re-queried.
-                    CreditMemo cm1 = CurrentListCreditMemos
+                    CreditMemo creditMemoRemove = CurrentListCreditMemos
                         .Where(i => i.RefNumber == creditMemo.RefNumber).FirstOrDefault();
-                    CurrentListCreditMemos.Remove(cm1);
+                    CurrentListCreditMemos.Remove(creditMemoRemove);
                     dgCreditMemos.ItemsSource = CurrentListCreditMemos;
                     // A List raises no change notification, so the grid has to be refreshed
                     // explicitly after the removal.

@@ -125,7 +125,7 @@ namespace ViewDesktop
             {
                 // The scheduler is captured on the UI thread so the continuation can show dialogs
                 // and turn the progress indicator off on that thread.
-                TaskScheduler _uiScheduler = TaskScheduler.FromCurrentSynchronizationContext();
+                TaskScheduler uiScheduler = TaskScheduler.FromCurrentSynchronizationContext();
                 Window parentWindow = Window.GetWindow(this);
                 ProgressTask.On(parentWindow);
                 // The try block only catches errors raised while scheduling. Failures inside
@@ -146,7 +146,7 @@ namespace ViewDesktop
                         // Runs on both success and failure, so the progress indicator is always
                         // turned off once the task ends.
                         ProgressTask.Off(parentWindow);
-                    }, _uiScheduler);
+                    }, uiScheduler);
 
             }
             catch (Exception ex)

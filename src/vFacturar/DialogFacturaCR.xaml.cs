@@ -38,8 +38,7 @@ namespace ViewDesktop.vFacturar
         /// </summary>
         private void DialogFacturaCR_Loaded(object sender, RoutedEventArgs e)
         {
-            var task = controller.facturar(Factura, Invoice, ArchivosAdjuntos);
-            var registroHistorial = task.Result;
+            var registroHistorial = controller.facturar(Factura, Invoice, ArchivosAdjuntos).Result;
 
             if (registroHistorial != null)
             {
@@ -57,22 +56,22 @@ namespace ViewDesktop.vFacturar
         {
             // Separate copies of Path are needed because buildXml and buildPdf each receive the
             // path by ref. Each viewer navigates to its own result.
-            var _path = this.Path;
-            var _path2 = this.Path;
-            if (controller.buildXml(Factura, registro.FacturaXml, ref _path))
+            var xmlPath = this.Path;
+            var pdfPath = this.Path;
+            if (controller.buildXml(Factura, registro.FacturaXml, ref xmlPath))
             {
-                xmlWebViewerFactura.Navigate(_path);
+                xmlWebViewerFactura.Navigate(xmlPath);
             }
 
-            if (controller.buildPdf(Factura, ref _path2, false, registro.IsRechazado, Invoice.Template == controller.getConfiguracion().TemplateDebito))
+            if (controller.buildPdf(Factura, ref pdfPath, false, registro.IsRechazado, Invoice.Template == controller.getConfiguracion().TemplateDebito))
             {
-                pdfWebViewerFactura.Navigate(_path2);
+                pdfWebViewerFactura.Navigate(pdfPath);
             }
 
             // Null JSON leaves a box empty, while a null response XML shows a placeholder text.
-            this.txtJsonEnvio.Text = registro.JsonEnvio?.ToString();
-            this.txtJsonRespuesta.Text = registro.JsonRespuesta?.ToString();
-            this.xmlRespuesta.Text = registro.RespuestaXml?.ToString() ?? "Respuesta Web Service: Null.";
+            this.txtJsonEnvio.Text = registro.JsonEnvio;
+            this.txtJsonRespuesta.Text = registro.JsonRespuesta;
+            this.xmlRespuesta.Text = registro.RespuestaXml ?? "Respuesta Web Service: Null.";
             this.txtEstatus.Text = $"Estado de la factura: {registro.EstadoFactura}. Estatus: {registro.EstatusFactura}";
         }
 

@@ -19,13 +19,13 @@ namespace ViewDesktop.vFacturar
         public DialogNotaCreditoCR(IKernel kernel)
         {
             InitializeComponent();
-            Loaded += DialogFacturaCR_Loaded;
-            this.Closing += DialogFacturaCR_Closing;
+            Loaded += DialogNotaCreditoCR_Loaded;
+            this.Closing += DialogNotaCreditoCR_Closing;
             this.kernel = kernel;
             this.controller = kernel.Get<ControllerFacturarNotaCreditoCR>();
         }
 
-        private void DialogFacturaCR_Closing(object sender, CancelEventArgs e)
+        private void DialogNotaCreditoCR_Closing(object sender, CancelEventArgs e)
         {
             this.pdfWebViewerFactura.Navigate("https://www.google.com.mx/?gfe_rd=cr&dcr=0&ei=5nqIWoeYLqfI8ge326jYBQ");
             this.pdfWebViewerFactura.Navigate("https://www.google.com.mx/?gfe_rd=cr&dcr=0&ei=5nqIWoeYLqfI8ge326jYBQ");
@@ -36,10 +36,9 @@ namespace ViewDesktop.vFacturar
         /// thread until the controller finishes. FacturadoConExito is set only when a history
         /// record comes back, and a failure shows the controller's error log.
         /// </summary>
-        private void DialogFacturaCR_Loaded(object sender, RoutedEventArgs e)
+        private void DialogNotaCreditoCR_Loaded(object sender, RoutedEventArgs e)
         {
-            var task = controller.facturar(NotaCredito, CreditMemo);
-            var registroHistorial = task.Result;
+            var registroHistorial = controller.facturar(NotaCredito, CreditMemo).Result;
 
             if (registroHistorial != null)
             {
@@ -57,22 +56,22 @@ namespace ViewDesktop.vFacturar
         {
             // Separate copies of Path are needed because buildXml and buildPdf each receive the
             // path by ref. Each viewer navigates to its own result.
-            var _path = this.Path;
-            var _path2 = this.Path;
-            if (controller.buildXml(NotaCredito, registro.FacturaXml, ref _path))
+            var xmlPath = this.Path;
+            var pdfPath = this.Path;
+            if (controller.buildXml(NotaCredito, registro.FacturaXml, ref xmlPath))
             {
-                xmlWebViewerFactura.Navigate(_path);
+                xmlWebViewerFactura.Navigate(xmlPath);
             }
 
-            if (controller.buildPdf(NotaCredito, ref _path2, registro.IsRechazado, false))
+            if (controller.buildPdf(NotaCredito, ref pdfPath, registro.IsRechazado, false))
             {
-                pdfWebViewerFactura.Navigate(_path2);
+                pdfWebViewerFactura.Navigate(pdfPath);
             }
             
             // Null JSON leaves a box empty, while a null response XML shows a placeholder text.
-            this.txtJsonEnvio.Text = registro.JsonEnvio?.ToString();
-            this.txtJsonRespuesta.Text = registro.JsonRespuesta?.ToString();
-            this.xmlRespuesta.Text = registro.RespuestaXml?.ToString() ?? "Respuesta Web Service: Null.";
+            this.txtJsonEnvio.Text = registro.JsonEnvio;
+            this.txtJsonRespuesta.Text = registro.JsonRespuesta;
+            this.xmlRespuesta.Text = registro.RespuestaXml ?? "Respuesta Web Service: Null.";
             this.txtEstatus.Text = $"Estado de la factura: {registro.EstadoFactura}. Estatus: {registro.EstatusFactura}";
         }
 

@@ -21,11 +21,11 @@ namespace ViewDesktop.vFacturar
         {
             InitializeComponent();
             this.kernel = kernel;
-            this.Loaded += DialogPreviewFacturaCR_Loaded;
-            this.Closing += DialogPreviewFacturaCR_Closing;
+            this.Loaded += DialogPreviewNotaCreditoCR_Loaded;
+            this.Closing += DialogPreviewNotaCreditoCR_Closing;
         }
 
-        private void DialogPreviewFacturaCR_Loaded(object sender, RoutedEventArgs e)
+        private void DialogPreviewNotaCreditoCR_Loaded(object sender, RoutedEventArgs e)
         {
             controller = kernel.Get<ControllerFacturarNotaCreditoCR>();
             String xmlPath = Path;
@@ -46,7 +46,7 @@ namespace ViewDesktop.vFacturar
         /// <summary>
         /// Pointing the PDF viewer at another page on close releases the generated PDF.
         /// </summary>
-        private void DialogPreviewFacturaCR_Closing(object sender, System.ComponentModel.CancelEventArgs e)
+        private void DialogPreviewNotaCreditoCR_Closing(object sender, System.ComponentModel.CancelEventArgs e)
         {
             pdfWebViewerFactura.Navigate("https://www.google.com.mx/?gfe_rd=cr&dcr=0&ei=5nqIWoeYLqfI8ge326jYBQ");
             pdfWebViewerFactura.Navigate("https://www.google.com.mx/?gfe_rd=cr&dcr=0&ei=5nqIWoeYLqfI8ge326jYBQ");

@@ -21,10 +21,10 @@ namespace ViewDesktop.vFacturar
         /// The first page receives the shared view model, so every later page edits the same credit
         /// note.
         /// </summary>
-        public void init(viewModel.NotaCreditoElectronicaViewModel notaCrditoVM)
+        public void init(viewModel.NotaCreditoElectronicaViewModel notaCreditoVM)
         {
             PageDatosEmisorNotaCredito page = kernel.Get<PageDatosEmisorNotaCredito>();
-            page.init(notaCrditoVM);
+            page.init(notaCreditoVM);
             Navigate(page);
         }
     }

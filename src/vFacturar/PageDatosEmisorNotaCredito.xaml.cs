@@ -18,7 +18,7 @@ namespace ViewDesktop.vFacturar
         {
             InitializeComponent();
             this.kernel = kernel;
-            this.Loaded += PageDatosEmisor_Loaded;
+            this.Loaded += PageDatosEmisorNotaCredito_Loaded;
         }
 
         /// <summary>
@@ -31,13 +31,13 @@ namespace ViewDesktop.vFacturar
            
         }
 
-        void PageDatosEmisor_Loaded(object sender, RoutedEventArgs e)
+        void PageDatosEmisorNotaCredito_Loaded(object sender, RoutedEventArgs e)
         {
             DataContext = notaCreditoVM.NotaCreditoElectronica;
 
         }
 
-        private void btnInrormacionReferencia_Click(object sender, RoutedEventArgs e)
+        private void btnInformacionReferencia_Click(object sender, RoutedEventArgs e)
         {
             // The dialog gets the credit note's own InformacionReferencia object, so the credit
             // note holds whatever it changes without a later copy-back.

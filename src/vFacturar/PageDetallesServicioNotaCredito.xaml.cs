@@ -25,10 +25,10 @@ namespace ViewDesktop.vFacturar
             InitializeComponent();
             this.kernel = kernel;
             this.configRepository = configRepository;
-            this.Loaded += PageDetallesServicio_Loaded;
+            this.Loaded += PageDetallesServicioNotaCredito_Loaded;
         }
 
-        void PageDetallesServicio_Loaded(object sender, RoutedEventArgs e)
+        void PageDetallesServicioNotaCredito_Loaded(object sender, RoutedEventArgs e)
         {
             DataContext = notaCreditoVM.NotaCreditoElectronica;
         }

@@ -37,10 +37,10 @@ namespace ViewDesktop.vFacturar
         {
             InitializeComponent();
             this.kernel = kernel;
-            this.Loaded += UCFacturar_Loaded;
+            this.Loaded += UCListaNotasDebito_Loaded;
         }
 
-        private void UCFacturar_Loaded(object sender, RoutedEventArgs e)
+        private void UCListaNotasDebito_Loaded(object sender, RoutedEventArgs e)
         {
             try
             {
@@ -124,9 +124,9 @@ namespace ViewDesktop.vFacturar
                     // createFactura generates the key and the consecutive number before the wizard
                     // is shown.
                     var facturaElectronica = controller.createFactura(invoice);
-                    FacturaElectronicaViewModel fAux = createFacturaElectronica(invoice, facturaElectronica);
-                    fAux.IsNotaDeDebito = true;
-                    wizard.init(fAux);
+                    FacturaElectronicaViewModel viewModel = createFacturaElectronica(invoice, facturaElectronica);
+                    viewModel.IsNotaDeDebito = true;
+                    wizard.init(viewModel);
                     wizard.Owner = App.Current.MainWindow;
                     var result = wizard.ShowDialog();
                     // ShowDialog returns a nullable bool, and only an explicit true means the
