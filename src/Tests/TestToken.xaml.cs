@@ -23,21 +23,21 @@ namespace ViewDesktop.Tests
 
         private void btnTest_Click(object sender, RoutedEventArgs e)
         {
-            TokenHacienda taux = controller.Test();
+            TokenHacienda token = controller.Test();
 
             string msg = string.Format("{0}-{1}",
-                taux.IsFail, 
-                taux.FailDescription);
+                token.IsFail, 
+                token.FailDescription);
 
             // A failed test shows the failure description, and a successful one shows the token
             // itself.
-            if (taux.IsFail)
+            if (token.IsFail)
             {
                 MessageBox.Show(string.Format("Fin de la prueba. Resultado: {0}", msg), "Galteto", MessageBoxButton.OK, MessageBoxImage.Warning);
             }
             else
             {
-                MessageBox.Show(string.Format("Fin de la prueba, Toke: {0}", taux.accessToken), "Galteto", MessageBoxButton.OK, MessageBoxImage.Information);
+                MessageBox.Show(string.Format("Fin de la prueba, Toke: {0}", token.accessToken), "Galteto", MessageBoxButton.OK, MessageBoxImage.Information);
             }
             
         }

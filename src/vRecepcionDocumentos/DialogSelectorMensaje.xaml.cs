@@ -24,10 +24,10 @@ namespace ViewDesktop.vRecepcionDocumentos
                 MessageBox.Show("Seleccione un mensaje para continuar.", "Galteto Facturación", MessageBoxButton.OK, MessageBoxImage.Warning);
                 return;
             }
-            String tagD = selected.Tag.ToString();
-            int Tag = 0;
-            int.TryParse(tagD, out Tag);
-            this.Mensaje = Tag;
+            String tag = selected.Tag.ToString();
+            int mensaje = 0;
+            int.TryParse(tag, out mensaje);
+            this.Mensaje = mensaje;
             this.DialogResult = true;
         }
 

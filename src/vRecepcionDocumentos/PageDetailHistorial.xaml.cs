@@ -25,7 +25,7 @@ namespace ViewDesktop.vRecepcionDocumentos
         {
             InitializeComponent();
             this.kernel = kernel;
-            this.Loaded += ViewDetailHistorial_Loaded;
+            this.Loaded += PageDetailHistorial_Loaded;
         }
 
         /// <summary>
@@ -33,7 +33,7 @@ namespace ViewDesktop.vRecepcionDocumentos
         /// again when the page is navigated back to, which resolves a new controller and resets the
         /// subject text.
         /// </summary>
-        private void ViewDetailHistorial_Loaded(object sender, RoutedEventArgs e)
+        private void PageDetailHistorial_Loaded(object sender, RoutedEventArgs e)
         {
             controller = this.kernel.Get<ControllerHistorial>();
             // Set before any button handler can use the controller.
@@ -73,14 +73,14 @@ namespace ViewDesktop.vRecepcionDocumentos
                     String directory = System.IO.Path.GetDirectoryName(saveFileDialog.FileName);
                     String xml = System.IO.Path.Combine(directory, String.Format("{0}.xml", newFileName));
                     String respuestaXml = System.IO.Path.Combine(directory, String.Format("Respuesta-{0}.xml", newFileName));
-                    bool flag = true;
+                    bool saved = true;
 
                     // && short-circuits: if the invoice XML fails to save, the response XML is not
                     // attempted, and the user sees one combined result.
-                    flag = flag && this.controller.saveXml(this.Registro.FacturaXml, xml);
-                    flag = flag && this.controller.saveXml(this.Registro.RespuestaXml,respuestaXml);
+                    saved = saved && this.controller.saveXml(this.Registro.FacturaXml, xml);
+                    saved = saved && this.controller.saveXml(this.Registro.RespuestaXml,respuestaXml);
 
-                    String msg = flag ? "Archivos guardados con éxito." : "Error al guardar archivos";
+                    String msg = saved ? "Archivos guardados con éxito." : "Error al guardar archivos";
                     MessageBox.Show(msg,
                             "Galteto Facturación", MessageBoxButton.OK, MessageBoxImage.Asterisk);
                 }

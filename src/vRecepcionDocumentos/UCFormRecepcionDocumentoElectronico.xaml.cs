@@ -45,8 +45,8 @@ namespace ViewDesktop.vRecepcionDocumentos
             openFileDialog.Filter = "Archivos Xml(*.xml)|*.xml|All files (*.*)|*.*";
             if (openFileDialog.ShowDialog() == true)
             {
-                string content = openFileDialog.FileName;
-                MensajeReceptor mensaje = controller.extractDocument(content);
+                string fileName = openFileDialog.FileName;
+                MensajeReceptor mensaje = controller.extractDocument(fileName);
                 if (mensaje == null)
                 {
                     MessageBox.Show("Error al leer documento.", "Galteto Facturación", MessageBoxButton.OK, MessageBoxImage.Warning);

@@ -172,9 +172,9 @@ namespace ViewDesktop.vRecepcionDocumentos
                     // loaded, registros is null and that null reaches the controller.
                     List<RegistroHistorial> registros = (dgHistorial.ItemsSource as IEnumerable<RegistroHistorial>)?.ToList();
 
-					bool valid = this.controller.generarReporteHistorial(registros, filename);
+					bool reporteGenerado = this.controller.generarReporteHistorial(registros, filename);
 
-					if (valid)
+					if (reporteGenerado)
 					{
 						MessageBox.Show("Reporte construido con éxito", "Galteto Facturación", MessageBoxButton.OK, MessageBoxImage.Information);
 					}

@@ -39,8 +39,8 @@ namespace ViewDesktop.vRecepcionDocumentos
             if (openFileDialog.ShowDialog() == true)
             {
                 // One message is extracted per selected file; the grid then lists each of them.
-                List<string> contents = openFileDialog.FileNames.ToList();
-                List<MensajeReceptor> mensajes = controller.extractDocuments(contents);
+                List<string> fileNames = openFileDialog.FileNames.ToList();
+                List<MensajeReceptor> mensajes = controller.extractDocuments(fileNames);
                 // A file that cannot be read gives no message; it is reported and left out.
                 if (mensajes.RemoveAll(m => m == null) > 0)
                 {

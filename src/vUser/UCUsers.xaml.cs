@@ -1,7 +1,6 @@
 using Model.Entities;
 using Ninject;
 using System;
-using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using System.Windows;
@@ -116,11 +115,8 @@ namespace ViewDesktop.vUser
 
         private void filterByName(string textSearch)
         {
-            IEnumerator items = spUsers.Children.GetEnumerator();
-            while (items.MoveNext())
+            foreach (UCItemUserOfList item in spUsers.Children)
             {
-                UCItemUserOfList item = (UCItemUserOfList)items.Current;
-
                 bool nameContain = item.User?.Name.ToLower().Contains(textSearch.ToLower()) ?? false;
                 bool emailContain = item.User?.PersonalInformation.Email.ToLower().Contains(textSearch.ToLower()) ?? false;
                 bool vacio = textSearch.Equals(String.Empty);

@@ -15,10 +15,10 @@ namespace ViewDesktop.vUser
         public viewFormProfile(IKernel kernel, User currentUser)
         {
             InitializeComponent();
-            UCFormUser uCModalRegister = new UCFormUser(kernel.Get<ControllerUser>(), kernel);
-            uCModalRegister.IsProfile = true;
-            mainGrid.Children.Add(uCModalRegister);
-            uCModalRegister.DataContext = currentUser;
+            UCFormUser formUser = new UCFormUser(kernel.Get<ControllerUser>(), kernel);
+            formUser.IsProfile = true;
+            mainGrid.Children.Add(formUser);
+            formUser.DataContext = currentUser;
         }
     }
 }

@@ -126,7 +126,7 @@ namespace ViewDesktop.viewModel
                 FacturaElectronicaLineaDetalle lineaDetalle = new FacturaElectronicaLineaDetalle();
                 lineaDetalle.NumeroLinea = (byte)(++numeroLinea);
                 lineaDetalle.Cantidad = item.Cantidad;
-                lineaDetalle.UnidadMedida = parseUnidaMedida(item.Unidad);
+                lineaDetalle.UnidadMedida = parseUnidadMedida(item.Unidad);
                 lineaDetalle.Detalle = item.Concepto;
                 lineaDetalle.PrecioUnitario = item.PrecioUnitario;
 
@@ -208,7 +208,7 @@ namespace ViewDesktop.viewModel
         /// Maps free-text units to "kg", "Sp" or the default "Unid". Matching is case-insensitive,
         /// and "sp" wins over the kilogram checks because it is tested last.
         /// </summary>
-        private static String parseUnidaMedida(string unidad)
+        private static String parseUnidadMedida(string unidad)
         {
             string umMH = "Unid";
             if (unidad.ToLower().Contains("kil") || unidad.ToLower().Contains("kg"))

@@ -78,12 +78,12 @@ namespace ViewDesktop.viewModel
                     var provinciaCantonDistritoStr = customer.CustomerType.Substring(indexOfColon);
  
                     var arrProvinciaCantonBarrio = provinciaCantonDistritoStr.Split(':');
-                    var provincaCantonDistritoBarrioStr = arrProvinciaCantonBarrio.ElementAt(1);
-                    provincaCantonDistritoBarrioStr = provincaCantonDistritoBarrioStr.Substring(0, provincaCantonDistritoBarrioStr.IndexOf('.'));
+                    var provinciaCantonDistritoBarrioStr = arrProvinciaCantonBarrio.ElementAt(1);
+                    provinciaCantonDistritoBarrioStr = provinciaCantonDistritoBarrioStr.Substring(0, provinciaCantonDistritoBarrioStr.IndexOf('.'));
 
-                    provincia = int.Parse(provincaCantonDistritoBarrioStr.Substring(0, 1));
-                    canton = int.Parse(provincaCantonDistritoBarrioStr.Substring(1, 2));
-                    distrito = int.Parse(provincaCantonDistritoBarrioStr.Substring(3, 2));
+                    provincia = int.Parse(provinciaCantonDistritoBarrioStr.Substring(0, 1));
+                    canton = int.Parse(provinciaCantonDistritoBarrioStr.Substring(1, 2));
+                    distrito = int.Parse(provinciaCantonDistritoBarrioStr.Substring(3, 2));
                 }
             }
             catch (Exception e)
@@ -136,7 +136,6 @@ namespace ViewDesktop.viewModel
         {
             var lineaDetalleList = new List<NotaCreditoElectronicaDetalleServicioLineaDetalle>();
             int iNumeroLinea = 0;
-            decimal impuesto = creditMemo.Iva;
             int impuestoActual = 13;
 
             foreach (InvoiceItem invoiceItem in creditMemo.Items)
@@ -159,7 +158,7 @@ namespace ViewDesktop.viewModel
                     lineaDetalle.Cantidad = 1;
                 }
 
-                lineaDetalle.UnidadMedida = parseUnidaMedida(invoiceItem.Unidad);
+                lineaDetalle.UnidadMedida = parseUnidadMedida(invoiceItem.Unidad);
                 lineaDetalle.Detalle = invoiceItem.Concepto;
                 lineaDetalle.PrecioUnitario = invoiceItem.PrecioUnitario;
                 lineaDetalle.MontoTotal = lineaDetalle.Cantidad * lineaDetalle.PrecioUnitario;
@@ -204,7 +203,7 @@ namespace ViewDesktop.viewModel
         /// </summary>
         private static decimal calcularDescuento(InvoiceItem item, List<InvoiceItem> items)
         {
-            decimal pctmDescuento = 0;
+            decimal descuento = 0;
             try
             {
                 int currentIndex = items.IndexOf(item);
@@ -227,7 +226,7 @@ namespace ViewDesktop.viewModel
                 if (subtotalDescuento != 0)
                 {
                     var percentDescuento = (descuentoSiguienteAbs * 100) / subtotalDescuento;
-                    pctmDescuento = (item.Importe * percentDescuento) / 100;
+                    descuento = (item.Importe * percentDescuento) / 100;
                 }
             }
             catch (Exception e)
@@ -235,14 +234,14 @@ namespace ViewDesktop.viewModel
                 Console.WriteLine($"Error: {e}");
             }
 
-            return pctmDescuento;
+            return descuento;
         }
 
         /// <summary>
         /// Matching is a case-insensitive substring test. "sp" is checked last, so it wins over a
         /// kilo match. Anything else becomes "UNID".
         /// </summary>
-        private static string parseUnidaMedida(string unidad)
+        private static string parseUnidadMedida(string unidad)
         {
             string retVal = "UNID";
             if (unidad.ToLower().Contains("kil") || unidad.ToLower().Contains("kg")) retVal = "kg";
